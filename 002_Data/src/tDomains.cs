@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Threading;
+
+namespace Data
+{
+    public static class tDomains
+    {
+        public static Dictionary<string, Domain> DomainsByName = new Dictionary<string, Domain>();
+        public static Dictionary<int, Domain> Domains = new Dictionary<int, Domain>();
+        public static object LockDomains = false;
+        public static int LastId = 0;
+
+        public static Domain GetRow(string name)
+        {
+            Domain result = null;
+            DomainsByName.TryGetValue(name.ToUpper(), out result);
+            return result;
+        }
+
+        public static Domain GetRow(int id)
+        {
+            Domain result = null;
+            Domains.TryGetValue(id, out result);
+            return result;
+        }
+
+        public static List<Domain> SelectRows()
+        {
+            return Domains.OrderBy(d => d.Value.Name).Select(d => d.Value).ToList();
+        }
+
+        public static bool SaveDomain(string serverName)
+        {
+            cDomainInfo domainInfo = new cDomainInfo(serverName);
+
+            InsertDomain(domainInfo);
+
+            return true;
+        }
+
+        public static Domain InsertDomain(cDomainInfo domainInfo)
+        {
+            Domain sModel = GetRow(domainInfo.name);
+            if (sModel == null)
+            {
+                lock (LockDomains)
+                {
+                    sModel = new Domain();
+                    sModel.DefaultPassword = "123.Wxyz".Encrypt();
+                    sModel.Id = Interlocked.Increment(ref LastId);
+                    sModel.Name = domainInfo.name;
+                    sCore.Insert(Domains, sModel.Id, sModel);
+                    sCore.Insert(DomainsByName, sModel.Name.ToUpper(), sModel);
+                }
+            }
+
+            sModel.Created = domainInfo.whenCreated.ToLocalTime();
+            sModel.DistinguishedName = domainInfo.distinguishedName;
+            sModel.LockOutDuration = domainInfo.lockoutDuration.Minutes;
+            sModel.LockOutObservationWindow = domainInfo.lockOutObservationWindow.Minutes;
+            sModel.LockOutThreshold = domainInfo.lockOutThreshold;
+            sModel.MinPwdAge = domainInfo.minPwdAge.Days;
+            sModel.MaxPwdAge = domainInfo.maxPwdAge.Days;
+            sModel.MinPwdLength = domainInfo.minPwdLength;
+            sModel.ObjectGuid = domainInfo.objectGuid;
+            sModel.ObjectSid = domainInfo.objectSid;
+            sModel.Updated = domainInfo.whenChanged.ToLocalTime();
+
+            sModel.Port = 389;
+            sModel.UseSSL = false;
+
+            return sModel;
+        }
+
+        public static void Delete(Domain domain)
+        {
+            if (Domains.TryGetValue(domain.Id, out domain))
+            {
+                lock (LockDomains)
+                {
+                    Domains.Remove(domain.Id);
+                    DomainsByName.Remove(domain.Name.ToUpper());
+                }
+            }
+        }
+
+        public static DateTime? PasswordExpires(this Domain domain, cUserInfo info)
+        {
+            if (info.pwdLastSet == null) return null;
+            if (domain.MaxPwdAge == null) return null;
+            if (info.pwdLastSet.Base().Year <= 1900) return null;
+
+            DateTime result = info.pwdLastSet.Base();
+            return result.AddDays((double)domain.MaxPwdAge);
+        }
+
+        public static void Export()
+        {
+            if (Domains.Count == 0) return;
+            string path = sCore.DataDirectory + "\\domains.xml";
+            sCore.WriteXML(sCore.ToValueList(Domains), path);
+        }
+
+        public static void Import()
+        {
+            FileInfo info = new FileInfo(sCore.DataDirectory + "\\domains.xml");
+            if (info.Exists)
+            {
+                lock (LockDomains)
+                {
+                    Domains.Clear();
+                    DomainsByName.Clear();
+                    var domains = sCore.ReadXML<List<Domain>>(info.FullName);
+                    foreach (var domain in domains)
+                    {
+                        LastId = Math.Max(LastId, domain.Id);
+                        sCore.Insert(Domains, domain.Id, domain);
+                        sCore.Insert(DomainsByName, domain.Name.ToUpper(), domain);
+                    }
+                }
+            }
+        }
+    }
+}
