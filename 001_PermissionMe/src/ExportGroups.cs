@@ -48,14 +48,14 @@ namespace PermissionMe {
             if (chkAll.Checked) {
                 string[] headers = { "Name", "OU", "GroupType", "Members", "Created", "Updated", "Email", "Description", "Info" };
                 if (!excel)   
-                        sExcel.ExportToCSV(Groups, headers.ToList());
+                        sExcel.ExportToCSV(Groups, headers);
                 else    sExcel.Export(Groups, headers, "Groups");
             }
             else if (chkMembers.Checked) {
                 string[] headers = { "GroupName", "GroupOU", "GroupType", "Created", "Updated", "Member", "MemberOU", "MemberType", "Notes" };
                 List<vGroupMember> vlist = tGroups.SelectGroupsMembers(Groups, false);
                 if (!excel)
-                        sExcel.ExportToCSV(vlist, headers.ToList());
+                        sExcel.ExportToCSV(vlist, headers);
                 else    sExcel.Export(vlist, headers, "Groups");
             }
             else if (chkOneGroup.Checked) {
@@ -67,7 +67,7 @@ namespace PermissionMe {
                 else {
                     List<vGroupMember> mlist = tGroups.SelectGroupsMembers(new List<User> { selected }, false);
                     if (!excel)
-                            sExcel.ExportToCSV(mlist, headers.ToList());
+                            sExcel.ExportToCSV(mlist, headers);
                     else    sExcel.Export(mlist, headers, "Groups");
                 }
             }

@@ -26,7 +26,7 @@ namespace Data
 
         public cFolderACL(string path)
         {
-            FolderInfo = tFolders.GetInfo(path);
+            FolderInfo = tFolders.GetFolderInfo(path);
             // Passes false because Rules is still null here, and the write path reads
             // Rules.AreAccessRulesCanonical.
             Refresh(false);

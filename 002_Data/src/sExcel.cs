@@ -30,11 +30,11 @@ public static class sExcel
 public static bool Cancel = false;
 
 #region Event and Delegate for processing items
-static ImportStatus ProcessItemHandler;
+static dStatus ProcessItemHandler;
 /// <summary>
 /// Raised with each item's first value as progress, and with a completion message at the end.
 /// </summary>
-public static event ImportStatus ProcessItem
+public static event dStatus ProcessItem
 	{
 	add {ProcessItemHandler += value;}
 	remove {ProcessItemHandler -= value;}
@@ -62,7 +62,7 @@ public static string Export<T>(List<T> list, string[] columns, string title)
         
         // Excel is started by its COM class id, and the instance stays hidden. If Excel is not
         // installed this throws, and the error is reported by the catch below.
-        objApplication = (_Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
         // With alerts off, SaveAs over an existing file does not wait on a prompt that nobody can
         // see in the hidden instance.
         objApplication.DisplayAlerts = false;
@@ -305,7 +305,7 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
 
     try
         {
-        objApplication = (_Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
         objWorkBook = objApplication.Workbooks.Open(file, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, 
             Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
         objWorkSheet = (_Worksheet)(objWorkBook.Sheets[1]);
@@ -782,7 +782,7 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
 
     try
         {
-        objApplication = (_Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
         objWorkBook = objApplication.Workbooks.Open(file, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, 
             Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
         objWorkSheet = (_Worksheet)(objWorkBook.Sheets[1]);
@@ -1120,7 +1120,7 @@ public static void ExportToPDF(DataGridView objDataGridView)
             htmlString = sb.ToString();
 
             // The page is letter size in landscape, with margins given in points.
-            Document document = new Document(PageSize.LETTER_LANDSCAPE, 10, 10, 20, 20);
+            Document document = new Document(PageSize.Letter.Rotate(), 10, 10, 20, 20);
             PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(path, FileMode.Create));
 
             document.Open();
@@ -1129,8 +1129,8 @@ public static void ExportToPDF(DataGridView objDataGridView)
             styles.LoadTagStyle("table", "border", "1");
             styles.LoadTagStyle("th", "bgcolor", "LightBlue");
 
-            HTMLWorker hw = new HTMLWorker(document);
-            hw.SetStyleSheet(styles);
+            HtmlWorker hw = new HtmlWorker(document);
+            hw.Style = styles;
             hw.Parse(new StringReader(htmlString));
             document.Close();
             System.Diagnostics.Process.Start(path);

@@ -26,6 +26,19 @@ namespace Data
         /// </summary>
         public static int QueryLimit = 5000;
 
+        /// <summary>
+        /// The userAccountControl flags the account properties use (standard ADS_USER_FLAG values).
+        /// </summary>
+        public enum ADS_USER_FLAG
+        {
+            UF_ACCOUNTDISABLE = 0x2,
+            UF_ENCRYPTED_TEXT_PASSWORD_ALLOWED = 0x80,
+            UF_NORMAL_ACCOUNT = 0x200,
+            UF_DONT_EXPIRE_PASSWD = 0x10000,
+            UF_SMARTCARD_REQUIRED = 0x40000,
+            UF_PASSWORD_EXPIRED = 0x800000
+        }
+
         public static string UserId;
         public static string Password;
 

@@ -24,7 +24,7 @@ namespace Data
         public static extern int WNetAddConnection(IntPtr owner, cNetUse netResource, string password, string userId, int flags);
 
         [DllImport("Mpr.dll")]
-        private static extern int WNetCancelConnection(
+        internal static extern int WNetCancelConnection(
             [MarshalAs(UnmanagedType.LPTStr)] string name,
             [MarshalAs(UnmanagedType.U4)] int flags,
             [MarshalAs(UnmanagedType.Bool)] bool force);
@@ -90,7 +90,7 @@ namespace Data
             }
 
             // Bits that no name covers show as "Special", but only in Basic output.
-            string t = s.ToString().Trim() + (leftovers > 0 && outputType==(int)eRightsOutputType.Basic ? "Special" : "");
+            string t = (s.ToString() + (leftovers > 0 && outputType==(int)eRightsOutputType.Basic ? "Special" : "")).Trim();
 
             if (t.EndsWith(",")) t = t.Substring(0, t.Length - 1);
 
@@ -257,6 +257,7 @@ namespace Data
         {
             ManagementObject sd = new ManagementClass(new ManagementPath("Win32_SecurityDescriptor"), null);
             sd["ControlFlags"] = 4; // SE_DACL_PRESENT
+            List<ManagementObject> aces = new List<ManagementObject>();
 
             foreach (FileSystemAccessRule s in rules)
             {
@@ -278,8 +279,13 @@ namespace Data
                 ace["AceFlags"] = AceFlags.ObjectInherit | AceFlags.ContainerInherit;
                 ace["AceType"] = AceType.AccessAllowed;
                 ace["Trustee"] = trustee;
+                aces.Add(ace);
             }
 
+            // The aces become the descriptor's DACL, which replaces the share's permissions.
+            sd["DACL"] = aces.ToArray();
+            ManagementObject share = new ManagementObject(@"\\" + serverName + @"\root\cimv2:Win32_Share.Name='" + shareName + "'");
+            share.InvokeMethod("SetShareInfo", new object[] { null, null, sd });
             return "";
         }
 
@@ -319,9 +325,24 @@ namespace Data
         {
             DirectorySecurity directorySecurity = folder.GetAccessControl(AccessControlSections.Access);
             // Explicit rules only (includeExplicit true, includeInherited false). The result is
-            // true when the folder carries at least one explicit access rule.
+            // true when the folder carries no explicit access rule.
             AuthorizationRuleCollection collection = directorySecurity.GetAccessRules(true, false, typeof(NTAccount));
-            return (collection.Count > 0);
+            return (collection.Count == 0);
+        }
+
+        /// <summary>
+        /// Puts the DACL in canonical order: explicit denies, explicit allows, then the inherited
+        /// entries in their own order.
+        /// </summary>
+        public static void CanonicalizeDacl(DirectorySecurity security)
+        {
+            var descriptor = new RawSecurityDescriptor(security.GetSecurityDescriptorSddlForm(AccessControlSections.Access));
+            var aces = descriptor.DiscretionaryAcl.Cast<GenericAce>().OrderBy(x => (x.AceFlags & AceFlags.Inherited) != 0 ? 2 : x.AceType == AceType.AccessDenied || x.AceType == AceType.AccessDeniedObject ? 0 : 1).ToList();
+            var dacl = new RawAcl(descriptor.DiscretionaryAcl.Revision, aces.Count);
+            for (int i = 0; i < aces.Count; i++)
+                dacl.InsertAce(i, aces[i]);
+            descriptor.DiscretionaryAcl = dacl;
+            security.SetSecurityDescriptorSddlForm(descriptor.GetSddlForm(AccessControlSections.Access), AccessControlSections.Access);
         }
 
         public static long Size(this DirectoryInfo folder)
@@ -406,7 +427,7 @@ namespace Data
 
                             foreach (FileSystemAccessRule acl in l)
                             {
-                                cACL c = new cACL(d);
+                                cFileACL c = new cFileACL(fil);
                                 c.Remove(acl);
                             }
                         }

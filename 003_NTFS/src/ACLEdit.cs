@@ -61,7 +61,7 @@ namespace NTFS
          else
          if (fileSystemType==eFileSystemType.Folder)
             {
-            FolderInfo = tFolders.GetInfo(folder.FullName);
+            FolderInfo = tFolders.GetFolderInfo(folder.FullName);
                
             if (FolderInfo==null)
                {
@@ -244,7 +244,7 @@ namespace NTFS
                   
                FolderACL.Change(rule);
                
-               tFolders.SaveFolder(Folder,eSyncType.Folders,true); 
+               tFolders.SaveFolder(Folder); 
                }  
                
             Rule = rule; //  Make this edit an update, not an add.

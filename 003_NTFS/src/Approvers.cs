@@ -65,19 +65,19 @@ namespace NTFS
 
             // Only tackle the folders without a category, unless user has previously specified to overwrite with another category...
             if (!chkOverwrite.Checked)
-                folders = (from x in folders where sCore.Empty(x.Category) select x).ToList();
+                folders = (from x in folders where sCore.Empty(x.Approver) select x).ToList();
             
             // Runs after the Overwrite filter, so with Overwrite unchecked only uncategorised
             // folders reach here, and a non-blank existing category then leaves nothing to update.
             // The match ignores case.
             if (chkUpdateOnly.Checked)
-                folders = (from x in folders where x.Category.Equals(oldName, StringComparison.OrdinalIgnoreCase) select x).ToList();
+                folders = (from x in folders where x.Approver.Equals(oldName, StringComparison.OrdinalIgnoreCase) select x).ToList();
 
             // ReSharper disable PossibleNullReferenceException
             if (sCore.Empty(txtChangeTo.Text))
-                folders.ForEach(x => { x.Category = ""; tApprovers.Remove(x.FullName); });
+                folders.ForEach(x => { x.Approver = ""; tApprovers.Remove(x.FullName); });
             else
-                folders.ForEach(x => x.Category = tApprovers.Insert(x.FullName, newName).Name);
+                folders.ForEach(x => x.Approver = tApprovers.Insert(x.FullName, newName).Name);
             //ReSharper restore PossibleNullReferenceException
 
             MessageBar.Text = "Folder Categories have been changed or added";

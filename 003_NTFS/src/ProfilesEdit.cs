@@ -46,7 +46,7 @@ namespace NTFS
 
 		private void RefreshGrid()
 		{
-            Shares = tShares.Select(ProfileId, false);
+            Shares = tShares.Select(ProfileId);
 
             Data.sCore.FillGrid(ProfilesGrid, Shares);
 			if (Shares.Count == 0)
@@ -95,8 +95,7 @@ namespace NTFS
 			if (dirInfo == null)
 				return;
 
-			tShares.Select(false);
-			var share = tShares.InsertNamed(dirInfo.FullName, ProfileId);
+			var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo.FullName);
 			share.ProfileId = ProfileId;
 
 			SaveScreen();
@@ -116,7 +115,7 @@ namespace NTFS
 			var subFolders = dirInfo.GetDirectories();
 			foreach (var subFolder in subFolders)
 			{
-				var share = tShares.InsertNamed(subFolder.FullName, ProfileId);
+				var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, subFolder.FullName);
 				share.ProfileId = ProfileId;
 			}
 
@@ -171,7 +170,7 @@ namespace NTFS
 
             // The folder limit applies only when TrialSuffix is non-empty, and only after the path
             // is known to exist.
-            if (!sCore.Empty(sCore.TrialSuffix) && tShares.Count >= sNTFS.MaxFolders)
+            if (!sCore.Empty(sCore.TrialSuffix) && tShares.Shares.Count >= sNTFS.MaxFolders)
             {
                 MessageBox.Show("You may only add up to 3 Folders in the Trial Version");
                 return null;

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Data;
+
+namespace PermissionMe.Example {
+    /// <summary>
+    /// Example.exe server user password: loads the directory's domain and groups into a grid and
+    /// opens ExportGroups for them, with the grid's selected group.
+    /// </summary>
+    static class Program {
+        [STAThread]
+        static void Main(string[] args) {
+            if (args.Length < 3) {
+                Console.Error.WriteLine("usage: Example.exe server user password");
+                return;
+            }
+            Application.EnableVisualStyles();
+            sLDAP.Initialize(args[0], args[1], args[2]);
+            tDomains.SaveDomain(args[0]);
+            Domain domain = tDomains.SelectRows().First();
+            tGroups.Save(args[0], domain);
+            List<User> groups = tUsers.Select(domain, "group");
+
+            Form form = new Form { Text = "Groups of " + domain.Name, ClientSize = new Size(900, 500) };
+            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, DataSource = groups, ReadOnly = true, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
+            ToolStripButton btnExport = new ToolStripButton("Export Groups");
+            btnExport.Click += (s, e) => {
+                string dn = grid.SelectedRows.Count == 0 ? "" : ((User)grid.SelectedRows[0].DataBoundItem).DistinguishedName;
+                new ExportGroups(domain, groups, dn, grid).ShowDialog(form);
+            };
+            form.Controls.Add(grid);
+            form.Controls.Add(new ToolStrip(btnExport));
+            Application.Run(form);
+        }
+    }
+}

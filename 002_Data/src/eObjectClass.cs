@@ -1,0 +1,16 @@
+namespace Data
+{
+    /// <summary>
+    /// The directory object classes that sLDAP.Search holds a filter for.
+    /// </summary>
+    public enum eObjectClass
+    {
+        computer,
+        contact,
+        domainDNS,
+        group,
+        organizationalUnit,
+        user,
+        volume
+    }
+}
