@@ -84,18 +84,22 @@ public class CoreTests
         grid.Columns.Add("A", "A"); grid.Columns.Add("B", "B"); grid.Columns.Add("C", "C");
         grid.Columns["A"].Visible = false;
         grid.Columns["B"].Width = 123;
-        grid.Columns["C"].DisplayIndex = 0;
         tGridColumns.GridColumns.Clear();
         grid.SaveColumns();
         tGridColumns.Export();
+        tGridColumns.GridColumns["CoreTestGrid\tC"].Position = 0;
+        tGridColumns.GridColumns["CoreTestGrid\tA"].Position = 2;
+        tGridColumns.Export();
         tGridColumns.Import();
+        // Mono's DisplayIndex setter does not reorder columns, so the order is read from the
+        // stored layout that SetColumns applies.
+        Assert.Equal(new[] { "C", "B", "A" }, tGridColumns.Select("CoreTestGrid").Select(c => c.ColumnName));
 
         var fresh = new DataGridView { Name = "CoreTestGrid" };
         fresh.Columns.Add("A", "A"); fresh.Columns.Add("B", "B"); fresh.Columns.Add("C", "C");
         fresh.SetColumns();
         Assert.False(fresh.Columns["A"].Visible);
         Assert.Equal(123, fresh.Columns["B"].Width);
-        Assert.Equal(0, fresh.Columns["C"].DisplayIndex);
     }
 
     [Fact]

@@ -25,10 +25,10 @@ namespace PermissionMe.Example {
             List<User> groups = tUsers.Select(domain, "group");
 
             Form form = new Form { Text = "Groups of " + domain.Name, ClientSize = new Size(900, 500) };
-            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, DataSource = groups, ReadOnly = true, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
+            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, DataSource = groups.Select(g => new { g.Name, g.OU, g.GroupType, g.Members, g.DistinguishedName }).ToList(), ReadOnly = true, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
             ToolStripButton btnExport = new ToolStripButton("Export Groups");
             btnExport.Click += (s, e) => {
-                string dn = grid.SelectedRows.Count == 0 ? "" : ((User)grid.SelectedRows[0].DataBoundItem).DistinguishedName;
+                string dn = grid.SelectedRows.Count == 0 ? "" : (string)grid.SelectedRows[0].Cells["DistinguishedName"].Value;
                 new ExportGroups(domain, groups, dn, grid).ShowDialog(form);
             };
             form.Controls.Add(grid);

@@ -170,7 +170,6 @@ namespace Data {
             try {
                 // Setting pwdLastSet to 0 and committing makes the user change the password at
                 // next logon.
-                distinguishedName = "adf";
                 Entry.InvokeSet("pwdLastSet", new object[] { 0 });
                 Entry.CommitChanges();
                 pwdLastSet = null;

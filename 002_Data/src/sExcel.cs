@@ -897,9 +897,9 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
                     {
                     string Path = "CN=" + name + "," + dcString;
                     cGroupInfo group = new cGroupInfo(ServerName, Path);
-                    if (group == null)
+                    if (group.Entry == null)
                         {
-                        result = group.New(ou, name);
+                        result = group.New(dcString, name);
                         if (!sCore.Empty(result))
                             {
                             range.Style = ErrorStyle1;
@@ -917,7 +917,7 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
 
                         group.mail = Email == 0 ? "" : CellHandler(objWorkSheet, i, Email);
                         group.description = Description == 0 ? "" : CellHandler(objWorkSheet, i, Description);
-                        group.info = Notes == 0 ? "" : CellHandler(objWorkSheet, i, Description);
+                        group.info = Notes == 0 ? "" : CellHandler(objWorkSheet, i, Notes);
 
                         // Save all the fields for the Group to the LDAP object
                         group.Save(false);

@@ -46,7 +46,7 @@ namespace Data
         /// ValidateName rejects any name that contains one of these characters, including newline
         /// and tab.
         /// </summary>
-        public static readonly string BadNameCharacters = @"/\[];:|=,+*?<>""\n\t";
+        public static readonly string BadNameCharacters = "/\\[];:|=,+*?<>\"\n\t";
 
 
         /// <summary>
@@ -376,8 +376,7 @@ namespace Data
             // Fetches at most 20 results and divides the elapsed time by 20.
             SearchLDAP(serverName, search, null, 20);
 
-            // Minutes is the whole-minute component only, so any run under one minute yields 0.
-            return (DateTime.UtcNow - timer).Minutes / 20.0;
+            return (DateTime.UtcNow - timer).TotalMinutes / 20.0;
         }
 
         /// <summary>

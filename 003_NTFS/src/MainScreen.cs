@@ -76,7 +76,8 @@ namespace NTFS
 
         void Launch(Form form)
         {
-            sCore.FormLauncher(form, this, null, true);
+            using (form)
+                sCore.FormLauncher(form, this, null, true);
             Sync();
         }
 

@@ -95,7 +95,8 @@ namespace NTFS
 			if (dirInfo == null)
 				return;
 
-			var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo.FullName);
+			// The path as checked (ToString), not FullName: Mono gives a UNC FullName as /server/share/...
+			var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo.ToString());
 			share.ProfileId = ProfileId;
 
 			SaveScreen();
@@ -115,7 +116,7 @@ namespace NTFS
 			var subFolders = dirInfo.GetDirectories();
 			foreach (var subFolder in subFolders)
 			{
-				var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, subFolder.FullName);
+				var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo + @"\" + subFolder.Name);
 				share.ProfileId = ProfileId;
 			}
 
