@@ -29,10 +29,14 @@ namespace PermissionMe.Example {
             ToolStripButton btnExport = new ToolStripButton("Export Groups");
             btnExport.Click += (s, e) => {
                 string dn = grid.SelectedRows.Count == 0 ? "" : (string)grid.SelectedRows[0].Cells["DistinguishedName"].Value;
-                new ExportGroups(domain, groups, dn, grid).ShowDialog(form);
+                // Disposed here: under Mono an undisposed owned dialog's finalizer crashes the exit.
+                using (ExportGroups export = new ExportGroups(domain, groups, dn, grid))
+                    export.ShowDialog(form);
             };
             form.Controls.Add(grid);
-            form.Controls.Add(new ToolStrip(btnExport));
+            ToolStrip bar = new ToolStrip();
+            bar.Items.Add(btnExport);
+            form.Controls.Add(bar);
             Application.Run(form);
         }
     }

@@ -29,7 +29,7 @@ namespace PermissionMe {
             InitializeComponent();
             Text = title;
 
-            var seed = new HashSet<string>(selected ?? new List<string>(), StringComparer.CurrentCultureIgnoreCase);
+            var seed = new HashSet<string>(selected, StringComparer.CurrentCultureIgnoreCase);
             var rows = tUsers.Select(domain, "user").Concat(tUsers.Select(domain, "group"))
                 .Select(u => new vEntityItem(u.Name, u.WindowsId, u.OU, u.Class, u.DistinguishedName, seed.Contains(u.WindowsId ?? "")))
                 .ToList();

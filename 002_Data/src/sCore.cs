@@ -176,7 +176,8 @@ namespace Data
             if (callback != null)
                 form.FormClosed += (s, e) => callback(s, e);
             if (modal)
-                form.ShowDialog(owner);
+                using (form)
+                    form.ShowDialog(owner);
             else
                 form.Show(owner);
         }

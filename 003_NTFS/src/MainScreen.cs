@@ -76,8 +76,7 @@ namespace NTFS
 
         void Launch(Form form)
         {
-            using (form)
-                sCore.FormLauncher(form, this, null, true);
+            sCore.FormLauncher(form, this, null, true);
             Sync();
         }
 
