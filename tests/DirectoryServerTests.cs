@@ -55,27 +55,6 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
 
     static KeyValuePair<string, object> P(string name, object value) { return new KeyValuePair<string, object>(name, value); }
 
-    static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var g in All(k)) yield return g; } }
-
-    // Answers the modal dialogs as they open: the first opens the given file, the others are
-    // accepted.
-    static Timer Answer(string open)
-    {
-        Form last = null;
-        var timer = new Timer { Interval = 300 };
-        timer.Tick += (s, e) =>
-        {
-            var form = Application.OpenForms.Cast<Form>().LastOrDefault();
-            if (form == null || form == last) return;
-            last = form;
-            var buttons = All(form).OfType<Button>().ToList();
-            if (open != null) { All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = open; open = null; buttons.First(b => b.Text == "Open").PerformClick(); return; }
-            (buttons.FirstOrDefault(b => b.Text == "OK") ?? buttons.First()).PerformClick();
-        };
-        timer.Start();
-        return timer;
-    }
-
     [Fact]
     public void D1_ReadsTheDirectoryIntoTheTables()
     {
@@ -253,7 +232,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         var file = Workbook(new object[] { "Name", "OU", "WindowsId", "Title", "Manager", "Country" },
             new object[] { name, ou, name, "Agent", manager.name, "Germany" },
             new object[] { "Bad,Name", ou, "bad", "", "", "" });
-        using (Answer(file))
+        using (Dialogs.Answer(Dialogs.File(file, "Open")))
             sExcel.ImportUsers(fx.Domain, S, true, true);
         var user = new cUserInfo(S, "CN=" + name + "," + fx.OU);
         Assert.Equal(new object[] { "Agent", manager.distinguishedName, 276, false }, new object[] { user.title, user.manager, user.countryCode, user.AccountIsDisabled });
@@ -267,20 +246,20 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         }
 
         file = Workbook(new object[] { "Name", "OU", "Title" }, new object[] { name, ou, "Chief" });
-        using (Answer(file))
+        using (Dialogs.Answer(Dialogs.File(file, "Open")))
             sExcel.ImportUsers(fx.Domain, S, false, true);
         Assert.Equal("Chief", new cUserInfo(S, user.distinguishedName).title);
 
         var contact = NewName("c");
         file = Workbook(new object[] { "Name", "OU", "Company" }, new object[] { contact, ou, "Acme" });
-        using (Answer(file))
+        using (Dialogs.Answer(Dialogs.File(file, "Open")))
             sExcel.ImportUsers(fx.Domain, S, true, false);
         Assert.Equal("Acme", new cContactInfo(S, "CN=" + contact + "," + fx.OU).company);
 
         var group = NewName("g");
         file = Workbook(new object[] { "GroupName", "GroupOU", "GroupType", "Member", "MemberOU", "Description", "Notes" },
             new object[] { group, ou, "Global Security", name, ou, "Team", "Notes here" });
-        using (Answer(file))
+        using (Dialogs.Answer(Dialogs.File(file, "Open")))
             sExcel.ImportGroups(fx.Domain, S, true);
         var info = new cGroupInfo(S, "CN=" + group + "," + fx.OU);
         Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, true }, new object[] { info.description, info.info, info.member.Single(), info.IsGlobal, info.IsSecurity });

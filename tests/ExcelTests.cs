@@ -26,34 +26,6 @@ public class ExcelTests
 
     static string NewPath(string ext) { return Path.Combine(Path.GetTempPath(), "exceltests-" + Guid.NewGuid().ToString("N") + ext); }
 
-    static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var g in All(k)) yield return g; } }
-
-    static Action<Form> Press(string text) { return f => All(f).OfType<Button>().First(b => b.Text == text).PerformClick(); }
-
-    // Types the file name into the open save dialog and accepts it.
-    static Action<Form> Save(string path)
-    {
-        return f => { All(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path; Press("Save")(f); };
-    }
-
-    // Answers the modal dialogs as they open, one step each; later ones (e.g. "file saved at" when
-    // no program opens the file) are accepted.
-    static Timer Answer(params Action<Form>[] steps)
-    {
-        var queue = new Queue<Action<Form>>(steps);
-        Form last = null;
-        var timer = new Timer { Interval = 300 };
-        timer.Tick += (s, e) =>
-        {
-            var form = Application.OpenForms.Cast<Form>().LastOrDefault();
-            if (form == null || form == last) return;
-            last = form;
-            if (queue.Count > 0) queue.Dequeue()(form);
-            else (All(form).OfType<Button>().Any(b => b.Text == "OK") ? Press("OK") : Press("Cancel"))(form);
-        };
-        timer.Start();
-        return timer;
-    }
 
     [Fact]
     public void ExportWritesWorkbook()
@@ -64,7 +36,7 @@ public class ExcelTests
         sExcel.ProcessItem += handler;
         try
         {
-            using (Answer(Save(path)))
+            using (Dialogs.Answer(Dialogs.File(path, "Save")))
                 Assert.Equal("", sExcel.Export(People, new[] { "Name", "Age", "When" }, "People"));
         }
         finally { sExcel.ProcessItem -= handler; }
@@ -88,9 +60,9 @@ public class ExcelTests
     [Fact]
     public void CancelledDialogsWriteNothing()
     {
-        using (Answer(Press("Cancel")))
+        using (Dialogs.Answer(Dialogs.Press("Cancel")))
             Assert.Equal("", sExcel.Export(People, new[] { "Name" }, "People"));
-        using (Answer(Press("Cancel")))
+        using (Dialogs.Answer(Dialogs.Press("Cancel")))
             sExcel.ExportToPDF(new DataGridView());
     }
 
@@ -98,7 +70,7 @@ public class ExcelTests
     public void ExportToCSVWritesTabbedUnicode()
     {
         string path = NewPath(".csv");
-        using (Answer(Save(path), Press("Cancel")))
+        using (Dialogs.Answer(Dialogs.File(path, "Save"), Dialogs.Press("Cancel")))
             Assert.Equal("", sExcel.ExportToCSV(People, new[] { "Name", "Bogus", "Age", "When" }));
 
         var bytes = File.ReadAllBytes(path);
@@ -117,7 +89,7 @@ public class ExcelTests
         grid.Columns.Add("Age", "Age");
         grid.Rows.Add("Ann", 31);
         grid.Rows.Add("Bob", 42);
-        using (Answer(Save(path)))
+        using (Dialogs.Answer(Dialogs.File(path, "Save")))
         {
             // The PDF is written before the file is handed to its program; none is installed here.
             try { sExcel.ExportToPDF(grid); } catch (Win32Exception) { }
