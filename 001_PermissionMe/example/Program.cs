@@ -7,8 +7,9 @@ using Data;
 
 namespace PermissionMe.Example {
     /// <summary>
-    /// Example.exe server user password: loads the directory's domain and groups into a grid and
-    /// opens ExportGroups for them, with the grid's selected group.
+    /// Example.exe server user password: loads the directory's domain, units, groups, users and
+    /// contacts, shows the groups in a grid and opens ExportGroups for them, with the grid's
+    /// selected group.
     /// </summary>
     static class Program {
         [STAThread]
@@ -21,7 +22,10 @@ namespace PermissionMe.Example {
             sLDAP.Initialize(args[0], args[1], args[2]);
             tDomains.SaveDomain(args[0]);
             Domain domain = tDomains.SelectRows().First();
+            tOUs.Save(args[0], domain);
             tGroups.Save(args[0], domain);
+            tUsers.Save(args[0], domain);
+            tContacts.Save(args[0], domain);
             List<User> groups = tUsers.Select(domain, "group");
 
             Form form = new Form { Text = "Groups of " + domain.Name, ClientSize = new Size(900, 500) };

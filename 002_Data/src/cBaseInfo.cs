@@ -8,9 +8,9 @@ namespace Data
 {
     /// <summary>
     /// Base of the directory entry classes. Each lower-case public property of the real class is
-    /// read from the LDAP attribute of that name, and Save writes back those with a public setter
-    /// (less the class's ReadOnlyProperties) whose value differs from the entry's. ou and ouShort
-    /// are not attributes: they hold the parent's DN, in full and without the DC parts.
+    /// read from the LDAP attribute of that name, and Save writes back those with a setter, public
+    /// or protected, whose value differs from the entry's. ou and ouShort are not attributes: they
+    /// hold the parent's DN, in full and without the DC parts.
     /// </summary>
     public class cBaseInfo : IDisposable, IComparable
     {
@@ -125,12 +125,10 @@ namespace Data
         {
             Error = "";
             if (Entry == null) return Error = distinguishedName + " not found in Active Directory";
-            var field = GetType().GetField("ReadOnlyProperties");
-            var readOnly = (field == null ? null : field.GetValue(this) as string[]) ?? new string[0];
             string attribute = "";
             try
             {
-                foreach (var p in Attributes().Where(x => x.GetSetMethod() != null && !readOnly.Contains(x.Name)))
+                foreach (var p in Attributes())
                 {
                     attribute = p.Name;
                     var value = p.GetValue(this, null);

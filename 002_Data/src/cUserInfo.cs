@@ -67,8 +67,10 @@ namespace Data {
                     Entry.Invoke("SetPassword", new object[] { newPassword });
                     Entry.CommitChanges();
                 }
-                if (unlock)
+                if (unlock) {
                     AccountIsLocked = false;
+                    Entry.CommitChanges();
+                }
                 if (forceReset)
                     ForceChangePassword();
             } catch (Exception e) {

@@ -1133,7 +1133,7 @@ public static void ExportToPDF(DataGridView objDataGridView)
             hw.Style = styles;
             hw.Parse(new StringReader(htmlString));
             document.Close();
-            System.Diagnostics.Process.Start(path);
+            OpenFile(path);
             }
         catch
              {

@@ -20,10 +20,10 @@ namespace Data
     {
         public static int MaxFolders = 3;
         
-        [DllImport("mpr.dll", CharSet = CharSet.Auto)]
+        [DllImport("mpr.dll", CharSet = CharSet.Auto, EntryPoint = "WNetAddConnection3")]
         public static extern int WNetAddConnection(IntPtr owner, cNetUse netResource, string password, string userId, int flags);
 
-        [DllImport("Mpr.dll")]
+        [DllImport("Mpr.dll", EntryPoint = "WNetCancelConnection2")]
         internal static extern int WNetCancelConnection(
             [MarshalAs(UnmanagedType.LPTStr)] string name,
             [MarshalAs(UnmanagedType.U4)] int flags,

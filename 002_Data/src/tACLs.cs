@@ -217,14 +217,15 @@ namespace Data
             {
                 if (!CancelSave && folder != null)
                 {
-                    if (acl == null || !folder.FullName.ToLower().Contains("\\temp\\"))
-                        acl = new cACL(folder.FullName);
+                    cACL read = acl;
+                    if (read == null || !folder.FullName.ToLower().Contains("\\temp\\"))
+                        acl = read = new cACL(folder.FullName);
 
                     // Parallel workers share the dictionary, so the insert must hold the lock.
                     lock (FolderACLs)
-                        FolderACLs.Insert(folder.FullName, acl);
+                        FolderACLs.Insert(folder.FullName, read);
 
-                    folder.IsInherited = acl.IsInherited();
+                    folder.IsInherited = read.IsInherited();
                     folder.UpdatedACL = DateTime.Now;
                 }
             });

@@ -61,8 +61,8 @@ namespace Data
 
             sModel.Created = domainInfo.whenCreated.ToLocalTime();
             sModel.DistinguishedName = domainInfo.distinguishedName;
-            sModel.LockOutDuration = domainInfo.lockoutDuration.Minutes;
-            sModel.LockOutObservationWindow = domainInfo.lockOutObservationWindow.Minutes;
+            sModel.LockOutDuration = (int)domainInfo.lockoutDuration.TotalMinutes;
+            sModel.LockOutObservationWindow = (int)domainInfo.lockOutObservationWindow.TotalMinutes;
             sModel.LockOutThreshold = domainInfo.lockOutThreshold;
             sModel.MinPwdAge = domainInfo.minPwdAge.Days;
             sModel.MaxPwdAge = domainInfo.maxPwdAge.Days;

@@ -116,6 +116,12 @@ namespace NTFS
 			var subFolders = dirInfo.GetDirectories();
 			foreach (var subFolder in subFolders)
 			{
+				// The trial's folder limit holds for each subfolder added.
+				if (!sCore.Empty(sCore.TrialSuffix) && tShares.Shares.Count >= sNTFS.MaxFolders)
+				{
+					MessageBox.Show("You may only add up to 3 Folders in the Trial Version");
+					break;
+				}
 				var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo + @"\" + subFolder.Name);
 				share.ProfileId = ProfileId;
 			}
