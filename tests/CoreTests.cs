@@ -153,4 +153,31 @@ public class CoreTests
         Assert.Equal("report", vfile.ToString());
         Assert.Null(new vFile(file + ".missing").Name);
     }
+
+    [Fact]
+    public void LargeIntegerRoundTrips()
+    {
+        // 13:00 UTC puts the low half past 0x7FFFFFFF, a negative int.
+        DateTime? when = new DateTime(2021, 6, 30, 13, 0, 0, DateTimeKind.Utc);
+        var large = when.ToLDAPDate();
+        Assert.True(large.LowPart < 0);
+        Assert.Equal(when.Value.ToLocalTime(), large.ToDateTime());
+        TimeSpan? hour = TimeSpan.FromHours(1);
+        Assert.True(hour.ToLDAPTimeSpan().HighPart < 0);
+        Assert.Equal(hour.Value, hour.ToLDAPTimeSpan().ToTimeSpan());
+
+        var zero = ((DateTime?)null).ToLDAPDate();
+        Assert.Equal(0, zero.HighPart | zero.LowPart);
+        Assert.Null(zero.ToDateTime());
+        Assert.Equal(0, ((TimeSpan?)null).ToLDAPTimeSpan().LowPart);
+        Assert.Null(((ActiveDs.IADsLargeInteger)null).ToDateTime());
+        Assert.Equal(TimeSpan.Zero, ((ActiveDs.IADsLargeInteger)null).ToTimeSpan());
+        // All ones ("never") lies outside DateTime and reads as null.
+        Assert.Null(new ActiveDs.LargeIntegerClass { HighPart = int.MaxValue, LowPart = -1 }.ToDateTime());
+
+        Assert.Equal(new DateTime(5, DateTimeKind.Utc), 5L.ToDateTime());
+        Assert.Null(0L.ToDateTime());
+        Assert.Null((-1L).ToDateTime());
+        Assert.Null(long.MaxValue.ToDateTime());
+    }
 }

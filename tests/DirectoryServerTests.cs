@@ -64,6 +64,10 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         Assert.Equal(30, domain.LockOutDuration);
         Assert.Equal(7, domain.MinPwdLength);
         Assert.Equal(16, domain.ObjectGuid.Length);
+        // Lockout figures are kept in whole minutes, past the hour too.
+        var stored = tDomains.InsertDomain(new cDomainInfo(S) { lockoutDuration = TimeSpan.FromMinutes(90), lockOutObservationWindow = TimeSpan.FromMinutes(75) });
+        Assert.Equal(new[] { 90, 75 }, new[] { stored.LockOutDuration, stored.LockOutObservationWindow });
+        tDomains.SaveDomain(S);
 
         var contact = new cContactInfo(S);
         Assert.Equal("", contact.New(fx.OU, "CN=", NewName("c"), "contact"));
@@ -122,7 +126,8 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         Assert.Equal("", sLDAP.RemoveGroupMember(S, group.distinguishedName, contact.distinguishedName));
         var newName = NewName("g");
         Assert.Equal("", group.Rename(newName));
-        Assert.Equal("CN=" + newName + "," + fx.OU, new cGroupInfo(S, group.distinguishedName).distinguishedName);
+        var renamedGroup = new cGroupInfo(S, group.distinguishedName);
+        Assert.Equal(new[] { "CN=" + newName + "," + fx.OU, newName }, new[] { renamedGroup.distinguishedName, renamedGroup.sAMAccountName });
 
         Assert.True(tOUs.Save(S, fx.Domain));
         var renamed = "OU=x," + fx.OU;
@@ -172,7 +177,14 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         var login = new DirectoryEntry(cDN.FullPath(S, user.distinguishedName), user.sAMAccountName + "@example.test", "Pa55-word-1");
         Assert.Equal(user.distinguishedName, login.Properties["distinguishedName"].Value);
 
-        Assert.Equal("", read.ChangePassword("", true, true));
+        // An empty password only unlocks a locked account, or forces a change at next logon.
+        var locked = sLDAP.GetDirectoryEntry(S, user.distinguishedName);
+        locked.Properties["lockoutTime"].Value = DateTime.UtcNow.ToFileTimeUtc().ToString();
+        locked.CommitChanges();
+        Assert.True(read.AccountIsLocked);
+        Assert.Equal("", read.ChangePassword("", true, false));
+        Assert.False(new cUserInfo(S, user.distinguishedName).AccountIsLocked);
+        Assert.Equal("", read.ChangePassword("", false, true));
         Assert.Equal(user.distinguishedName, read.distinguishedName);
         Assert.Null(new cUserInfo(S, user.distinguishedName).pwdLastSet);
 
@@ -223,6 +235,16 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         return path;
     }
 
+    // Runs an import whose open dialog is given the workbook.
+    static void Import(string file, Action import)
+    {
+        using (var dialogs = new Dialogs())
+        {
+            dialogs.File(file, "Open");
+            import();
+        }
+    }
+
     [Fact]
     public void D5_ImportsUsersContactsAndGroups()
     {
@@ -232,8 +254,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         var file = Workbook(new object[] { "Name", "OU", "WindowsId", "Title", "Manager", "Country" },
             new object[] { name, ou, name, "Agent", manager.name, "Germany" },
             new object[] { "Bad,Name", ou, "bad", "", "", "" });
-        using (Dialogs.Answer(Dialogs.File(file, "Open")))
-            sExcel.ImportUsers(fx.Domain, S, true, true);
+        Import(file, () => sExcel.ImportUsers(fx.Domain, S, true, true));
         var user = new cUserInfo(S, "CN=" + name + "," + fx.OU);
         Assert.Equal(new object[] { "Agent", manager.distinguishedName, 276, false }, new object[] { user.title, user.manager, user.countryCode, user.AccountIsDisabled });
         Assert.Equal("user", tUsers.GetByDN(user.distinguishedName).Class);
@@ -246,23 +267,20 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         }
 
         file = Workbook(new object[] { "Name", "OU", "Title" }, new object[] { name, ou, "Chief" });
-        using (Dialogs.Answer(Dialogs.File(file, "Open")))
-            sExcel.ImportUsers(fx.Domain, S, false, true);
+        Import(file, () => sExcel.ImportUsers(fx.Domain, S, false, true));
         Assert.Equal("Chief", new cUserInfo(S, user.distinguishedName).title);
 
         var contact = NewName("c");
         file = Workbook(new object[] { "Name", "OU", "Company" }, new object[] { contact, ou, "Acme" });
-        using (Dialogs.Answer(Dialogs.File(file, "Open")))
-            sExcel.ImportUsers(fx.Domain, S, true, false);
+        Import(file, () => sExcel.ImportUsers(fx.Domain, S, true, false));
         Assert.Equal("Acme", new cContactInfo(S, "CN=" + contact + "," + fx.OU).company);
 
         var group = NewName("g");
         file = Workbook(new object[] { "GroupName", "GroupOU", "GroupType", "Member", "MemberOU", "Description", "Notes" },
-            new object[] { group, ou, "Global Security", name, ou, "Team", "Notes here" });
-        using (Dialogs.Answer(Dialogs.File(file, "Open")))
-            sExcel.ImportGroups(fx.Domain, S, true);
+            new object[] { group, ou, "Universal Distribution", name, ou, "Team", "Notes here" });
+        Import(file, () => sExcel.ImportGroups(fx.Domain, S, true));
         var info = new cGroupInfo(S, "CN=" + group + "," + fx.OU);
-        Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, true }, new object[] { info.description, info.info, info.member.Single(), info.IsGlobal, info.IsSecurity });
+        Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, false }, new object[] { info.description, info.info, info.member.Single(), info.IsUniversal, info.IsSecurity });
         Assert.Equal("group", tUsers.GetByDN(info.distinguishedName).Class);
     }
 

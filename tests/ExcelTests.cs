@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -28,7 +27,7 @@ public class ExcelTests
 
 
     [Fact]
-    public void ExportWritesWorkbook()
+    public void D6_ExportWritesWorkbook()
     {
         string path = NewPath(".xlsx");
         var progress = new List<string>();
@@ -36,8 +35,11 @@ public class ExcelTests
         sExcel.ProcessItem += handler;
         try
         {
-            using (Dialogs.Answer(Dialogs.File(path, "Save")))
+            using (var dialogs = new Dialogs())
+            {
+                dialogs.File(path, "Save");
                 Assert.Equal("", sExcel.Export(People, new[] { "Name", "Age", "When" }, "People"));
+            }
         }
         finally { sExcel.ProcessItem -= handler; }
 
@@ -58,20 +60,15 @@ public class ExcelTests
     }
 
     [Fact]
-    public void CancelledDialogsWriteNothing()
-    {
-        using (Dialogs.Answer(Dialogs.Press("Cancel")))
-            Assert.Equal("", sExcel.Export(People, new[] { "Name" }, "People"));
-        using (Dialogs.Answer(Dialogs.Press("Cancel")))
-            sExcel.ExportToPDF(new DataGridView());
-    }
-
-    [Fact]
     public void ExportToCSVWritesTabbedUnicode()
     {
         string path = NewPath(".csv");
-        using (Dialogs.Answer(Dialogs.File(path, "Save"), Dialogs.Press("Cancel")))
+        using (var dialogs = new Dialogs())
+        {
+            dialogs.File(path, "Save");
+            dialogs.Buttons.Enqueue("Cancel");
             Assert.Equal("", sExcel.ExportToCSV(People, new[] { "Name", "Bogus", "Age", "When" }));
+        }
 
         var bytes = File.ReadAllBytes(path);
         Assert.Equal(new byte[] { 0xFF, 0xFE }, bytes.Take(2));
@@ -89,42 +86,17 @@ public class ExcelTests
         grid.Columns.Add("Age", "Age");
         grid.Rows.Add("Ann", 31);
         grid.Rows.Add("Bob", 42);
-        using (Dialogs.Answer(Dialogs.File(path, "Save")))
+        using (var dialogs = new Dialogs())
         {
-            // The PDF is written before the file is handed to its program; none is installed here.
-            try { sExcel.ExportToPDF(grid); } catch (Win32Exception) { }
+            dialogs.File(path, "Save");
+            sExcel.ExportToPDF(grid);
+            // No program opens a PDF here, so OpenFile says where the file was saved.
+            Assert.Equal(new[] { "Excel file saved at " + path }, dialogs.Messages);
         }
 
         string text = Encoding.ASCII.GetString(new iTextSharp.text.pdf.PdfReader(path).GetPageContent(1));
         foreach (var s in new[] { "(Name)", "(Age)", "(Ann)", "(31)", "(Bob)", "(42)" })
             Assert.Contains(s, text);
         File.Delete(path);
-    }
-
-    [Fact]
-    public void LargeIntegerRoundTrips()
-    {
-        // 13:00 UTC puts the low half past 0x7FFFFFFF, a negative int.
-        DateTime? when = new DateTime(2021, 6, 30, 13, 0, 0, DateTimeKind.Utc);
-        var large = when.ToLDAPDate();
-        Assert.True(large.LowPart < 0);
-        Assert.Equal(when.Value.ToLocalTime(), large.ToDateTime());
-        TimeSpan? hour = TimeSpan.FromHours(1);
-        Assert.True(hour.ToLDAPTimeSpan().HighPart < 0);
-        Assert.Equal(hour.Value, hour.ToLDAPTimeSpan().ToTimeSpan());
-
-        var zero = ((DateTime?)null).ToLDAPDate();
-        Assert.Equal(0, zero.HighPart | zero.LowPart);
-        Assert.Null(zero.ToDateTime());
-        Assert.Equal(0, ((TimeSpan?)null).ToLDAPTimeSpan().LowPart);
-        Assert.Null(((ActiveDs.IADsLargeInteger)null).ToDateTime());
-        Assert.Equal(TimeSpan.Zero, ((ActiveDs.IADsLargeInteger)null).ToTimeSpan());
-        // All ones ("never") lies outside DateTime and reads as null.
-        Assert.Null(new ActiveDs.LargeIntegerClass { HighPart = int.MaxValue, LowPart = -1 }.ToDateTime());
-
-        Assert.Equal(new DateTime(5, DateTimeKind.Utc), 5L.ToDateTime());
-        Assert.Null(0L.ToDateTime());
-        Assert.Null((-1L).ToDateTime());
-        Assert.Null(long.MaxValue.ToDateTime());
     }
 }

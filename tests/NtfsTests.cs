@@ -23,48 +23,16 @@ public class NtfsTests : IDisposable
     static string Names(MainScreen ms) { return string.Join(" ", Rows(ms).Select(r => (Folder)r.DataBoundItem).Select(x => x.Name + "=" + x.Approver).OrderBy(x => x, StringComparer.Ordinal)); }
     static void Select(MainScreen ms, string name) { Get<DataGridView>(ms, "FoldersGrid").CurrentCell = Rows(ms).First(r => ((Folder)r.DataBoundItem).Name == name).Cells[0]; }
 
-    // Answers each message box with the next of Buttons (else its first button) and records its
-    // text; runs the next step queued for a dialog's type when it opens. A failed step closes its
-    // dialog and is kept in Errors.
-    List<string> Messages = new List<string>(), Errors = new List<string>();
-    Queue<string> Buttons = new Queue<string>();
-    Dictionary<Type, Queue<Action<Form>>> Steps = new Dictionary<Type, Queue<Action<Form>>>();
-    HashSet<Form> Seen = new HashSet<Form>();
-    Timer Timer = new Timer { Interval = 50 };
+    Dialogs Dialogs = new Dialogs();
     string Product = sCore.Product, Name = "ntfs" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-    public NtfsTests()
-    {
-        sCore.Product = "NTFS-tests";
-        Timer.Tick += (s, e) =>
-        {
-            foreach (var f in Application.OpenForms.Cast<Form>().Where(x => x.Visible && Seen.Add(x)).ToList())
-                if (f.GetType().Name == "MessageBoxForm")
-                {
-                    Messages.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
-                    var answer = Buttons.Count > 0 ? Buttons.Dequeue() : null;
-                    f.BeginInvoke((Action)(() => f.Controls.OfType<Button>().First(b => answer == null || b.Text == answer).PerformClick()));
-                }
-                else if (Steps.ContainsKey(f.GetType()) && Steps[f.GetType()].Count > 0)
-                {
-                    var step = Steps[f.GetType()].Dequeue();
-                    f.BeginInvoke((Action)(() => { try { step(f); } catch (Exception x) { Errors.Add(x.ToString()); f.Close(); } }));
-                }
-        };
-        Timer.Start();
-    }
+    public NtfsTests() { sCore.Product = "NTFS-tests"; }
 
     public void Dispose()
     {
-        Timer.Dispose();
+        Dialogs.Dispose();
         sCore.Product = Product;
         if (Directory.Exists("/tmp/" + Name)) Directory.Delete("/tmp/" + Name, true);
-    }
-
-    void On<T>(Action<T> step) where T : Form
-    {
-        if (!Steps.ContainsKey(typeof(T))) Steps[typeof(T)] = new Queue<Action<Form>>();
-        Steps[typeof(T)].Enqueue(f => step((T)f));
     }
 
     // A fresh data folder whose settings name the test directory, a stored domain row with its
@@ -117,7 +85,7 @@ public class NtfsTests : IDisposable
             Assert.Equal("Administrator", row.WindowsId);
             Assert.Equal("user", row.Class);
         }
-        Assert.Empty(Messages);
+        Assert.Empty(Dialogs.Messages);
     }
 
     [Fact]
@@ -138,12 +106,17 @@ public class NtfsTests : IDisposable
             }
             text.Text = @"\\tmp\" + Name + @"\Data";
             Call(form, "btnAddSubfolders_Click");
-            Assert.Equal(new[] { Environment.MachineName + @":C$\" + Name, @"tmp:" + Name + @"\Data", @"tmp:" + Name + @"\Data\A", @"tmp:" + Name + @"\Data\B" }.OrderBy(x => x, StringComparer.Ordinal),
-                tShares.Shares.Values.Select(x => x.ComputerName + ":" + x.Name).OrderBy(x => x, StringComparer.Ordinal));
+            // The trial stops at the third folder: one subfolder of Data is added, the other refused.
+            var names = tShares.Shares.Values.Select(x => x.ComputerName + ":" + x.Name).ToList();
+            Assert.Equal(3, names.Count);
+            Assert.Contains(Environment.MachineName + @":C$\" + Name, names);
+            Assert.Contains(@"tmp:" + Name + @"\Data", names);
+            Assert.Single(names, x => x.StartsWith(@"tmp:" + Name + @"\Data\"));
+            Assert.Equal(new[] { "You may only add up to 3 Folders in the Trial Version" }, Dialogs.Messages);
             var grid = Get<DataGridView>(form, "ProfilesGrid");
             grid.CurrentCell = grid.Rows[0].Cells[2];
             Call(form, "btnDeleteShare_Click");
-            Assert.Equal(3, grid.Rows.Count);
+            Assert.Equal(2, grid.Rows.Count);
             Tick(form, "chkAll");
             Tick(form, "chkAll");
             Assert.True(tShares.Shares.Values.All(x => !x.IsEnabled));
@@ -151,7 +124,6 @@ public class NtfsTests : IDisposable
             Assert.Equal(eSyncType.Profiles, MainScreen.SyncTypes);
         }
         finally { Directory.Delete(drive); }
-        Assert.Empty(Messages);
     }
 
     [Theory]
@@ -164,7 +136,7 @@ public class NtfsTests : IDisposable
         var form = new ProfilesEdit(tProfiles.Select(domain).Single().Id);
         Get<TextBox>(form, "txtShareName").Text = path;
         Call(form, "btnAddFolder_Click");
-        Assert.Equal(new[] { message }, Messages);
+        Assert.Equal(new[] { message }, Dialogs.Messages);
         Assert.Empty(tShares.Shares);
     }
 
@@ -179,7 +151,7 @@ public class NtfsTests : IDisposable
             Get<TextBox>(form, "txtShareName").Text = @"\\tmp\" + Name + @"\Data" + dir;
             Call(form, "btnAddFolder_Click");
         }
-        Assert.Equal(new[] { "You may only add up to 3 Folders in the Trial Version" }, Messages);
+        Assert.Equal(new[] { "You may only add up to 3 Folders in the Trial Version" }, Dialogs.Messages);
         Assert.Equal(3, tShares.Select(profileId).Count);
     }
 
@@ -189,7 +161,7 @@ public class NtfsTests : IDisposable
         using (var ms = Start(false))
         {
             Assert.Empty(Names(ms));
-            On<ProfilesEdit>(f =>
+            Dialogs.On<ProfilesEdit>(f =>
             {
                 Get<TextBox>(f, "txtShareName").Text = @"\\tmp\" + Name + @"\Data";
                 Call(f, "btnAddFolder_Click");
@@ -202,8 +174,8 @@ public class NtfsTests : IDisposable
             Assert.All(tFolders.SelectFolders(tProfiles.GetRow(tSettings.Setting.InitialProfile), null, eSubFolders.All), x => Assert.NotNull(x.UpdatedACL));
             Assert.Equal(0, Get<DataGridView>(ms, "RulesGrid").Rows.Count);
         }
-        Assert.Empty(Errors);
-        Assert.Empty(Messages);
+        Assert.Empty(Dialogs.Errors);
+        Assert.Empty(Dialogs.Messages);
     }
 
     [Fact]
@@ -213,12 +185,12 @@ public class NtfsTests : IDisposable
         {
             Action<string, string, bool, bool> category = (folder, name, subfolders, updateOnly) =>
             {
-                On<Approvers>(f =>
+                Dialogs.On<Approvers>(f =>
                 {
                     if (subfolders) Tick(f, "chkSubfolders");
                     if (!updateOnly) Tick(f, "chkUpdateOnly");
                     Get<TextBox>(f, "txtChangeTo").Text = name;
-                    Buttons.Enqueue("OK");
+                    Dialogs.Buttons.Enqueue("OK");
                     Call(f, "Update");
                 });
                 Select(ms, folder);
@@ -235,8 +207,8 @@ public class NtfsTests : IDisposable
             Click(ms, "Sync");
             Assert.Equal("A1= A= B= Data=", Names(ms));
         }
-        Assert.Equal(4, Messages.Count(x => x == "Update ALL categories for this folder and/or subfolers?"));
-        Assert.Empty(Errors);
+        Assert.Equal(4, Dialogs.Messages.Count(x => x == "Update ALL categories for this folder and/or subfolers?"));
+        Assert.Empty(Dialogs.Errors);
     }
 
     [Fact]
@@ -245,12 +217,12 @@ public class NtfsTests : IDisposable
         using (var ms = Start())
         {
             string principal = null;
-            On<EntitySelect>(f =>
+            Dialogs.On<EntitySelect>(f =>
             {
                 f.List.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "Administrator").Checked = true;
                 Call(f, "btnOK_Click");
             });
-            On<ACLEdit>(f =>
+            Dialogs.On<ACLEdit>(f =>
             {
                 Call(f, "btnSave_Click");
                 Tick(f, "r0x301BF");
@@ -267,10 +239,10 @@ public class NtfsTests : IDisposable
             Assert.Equal(@"EXAMPLE\Administrator", principal);
         }
         Assert.Equal(new[] { "You must specify a Security Principal AND at least one Right", "You must specify a Security Principal AND at least one Right",
-            "This Permissions Entry must apply to at least ONE of:  Files, Subfolders or This Folder" }, Messages.Take(3));
+            "This Permissions Entry must apply to at least ONE of:  Files, Subfolders or This Folder" }, Dialogs.Messages.Take(3));
         // Save runs UpdateACL, whose write needs Windows: its error is caught and shown, and the dialog closes.
-        Assert.StartsWith("Error trying to Save the Access Control Entry:", Messages.Last());
-        Assert.Empty(Errors);
+        Assert.StartsWith("Error trying to Save the Access Control Entry:", Dialogs.Messages.Last());
+        Assert.Empty(Dialogs.Errors);
     }
 
     [Fact]
@@ -283,7 +255,7 @@ public class NtfsTests : IDisposable
             Select(ms, "A");
             Select(ms, "Data");
             var rights = new List<int>();
-            On<ACLEdit>(f =>
+            Dialogs.On<ACLEdit>(f =>
             {
                 rights.Add(Get<int>(f, "Rights"));
                 Tick(f, "r0x10000");
@@ -296,7 +268,7 @@ public class NtfsTests : IDisposable
             Click(ms, "Edit Entry");
             Assert.Equal(new[] { 0x301BF, 0x201BF, 0x301BF }, rights);
         }
-        Assert.Empty(Errors);
-        Assert.Empty(Messages);
+        Assert.Empty(Dialogs.Errors);
+        Assert.Empty(Dialogs.Messages);
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using ClosedXML.Excel;
 using Data;
@@ -23,44 +22,28 @@ public class PermissionMeTests
         tGroups.Groups[G1] = new cGroupInfo("dc.pm.test") { member = new List<string> { U1 } };
     }
 
-    static IEnumerable<Control> All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))); }
-
-    // Shows the form modally and runs start once it is up; a UI timer gives the save dialog the
-    // file name and answers each message box with Cancel, collecting its text.
-    static List<string> Run(Form form, Action start, string file)
+    // Shows the form modally and runs start once it is up; the save dialog gets the file name,
+    // and the message boxes their texts kept and answered with buttons.
+    static List<string> Run(Form form, Action start, string file, params string[] buttons)
     {
-        var messages = new List<string>();
-        bool busy = false;
-        var timer = new Timer { Interval = 100 };
-        timer.Tick += (s, e) => {
-            if (busy) return;
-            busy = true;
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                if (f.GetType().Name == "MessageBoxForm") {
-                    messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
-                    f.DialogResult = DialogResult.Cancel;
-                }
-                else if (f.GetType().Name == "DialogForm") {
-                    All(f).First(c => c.GetType() == typeof(ComboBox) && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                    All(f).OfType<Button>().First(b => b.Text == "Save").PerformClick();
-                }
-            busy = false;
-        };
-        form.Shown += (s, e) => start();
-        timer.Start();
-        form.ShowDialog();
-        timer.Dispose();
-        return messages;
+        using (var dialogs = new Dialogs())
+        {
+            dialogs.File(file, "Save");
+            foreach (var b in buttons) dialogs.Buttons.Enqueue(b);
+            form.Shown += (s, e) => start();
+            form.ShowDialog();
+            return dialogs.Messages;
+        }
     }
 
-    static List<string> Export(string option, string button, string selectedDN, string file)
+    static List<string> Export(string option, string button, string selectedDN, string file, params string[] buttons)
     {
         Rows();
         var form = new ExportGroups(domain, tUsers.Select(domain, "group"), selectedDN, null);
         var messages = Run(form, () => {
             ((CheckBox)form.Controls[option]).Checked = true;
             ((ToolStrip)form.Controls["toolStrip2"]).Items[button].PerformClick();
-        }, file);
+        }, file, buttons);
         Assert.StartsWith("Processing:  ", form.Controls["MessageBar"].Text);
         return messages;
     }
@@ -82,7 +65,7 @@ public class PermissionMeTests
                 Assert.Equal("Sales", sheet.Cell(2, 1).GetString());
                 Assert.Contains(job[2], sheet.Row(2).Cells().Select(c => c.GetString()));
             }
-            Assert.Equal(new[] { "Open CSV File in Excel?" }, Export(job[0], "btnCSV", G1, csv));
+            Assert.Equal(new[] { "Open CSV File in Excel?" }, Export(job[0], "btnCSV", G1, csv, "Cancel"));
             var lines = File.ReadAllLines(csv);
             Assert.StartsWith(job[1] + "\t", lines[0]);
             Assert.StartsWith("\"Sales\"\t", lines[1]);

@@ -100,22 +100,26 @@ namespace System.DirectoryServices
                 set.Add(Ldap.Attr("objectClass", new object[] { newClass }));
                 foreach (var p in Properties.values.Values.Where(x => x.Count > 0)) set.Add(Ldap.Attr(p.PropertyName, p.list));
                 Ldap.Run(() => c.Add(new LdapEntry(d, set)));
-                newClass = null;
+                newClass = null; cache = null;
             }
             else
             {
+                // As ADSI's cache, the loaded values stay after a commit; only the written ones are read again.
                 var mods = new List<LdapModification>();
+                var written = new List<string>();
                 foreach (var p in cache == null ? new PropertyValueCollection[0] : cache.values.Values.ToArray())
                 {
                     if (p.replace) mods.Add(new LdapModification(LdapModification.REPLACE, Ldap.Attr(p.PropertyName, p.list)));
                     if (p.adds.Count > 0) mods.Add(new LdapModification(LdapModification.ADD, Ldap.Attr(p.PropertyName, p.adds)));
                     if (p.dels.Count > 0) mods.Add(new LdapModification(LdapModification.DELETE, Ldap.Attr(p.PropertyName, p.dels)));
+                    if (p.replace || p.adds.Count > 0 || p.dels.Count > 0) { written.Add(p.PropertyName); cache.values.Remove(p.PropertyName); }
                 }
                 if (mods.Count > 0) Ldap.Run(() => c.Modify(d, mods.ToArray()));
                 if (security != null && security.modified)
                     Ldap.Run(() => c.Modify(d, new LdapModification(LdapModification.REPLACE, new LdapAttribute("nTSecurityDescriptor", Ldap.S(security.Bytes()))), Ldap.Cons(SdFlags)));
+                if (written.Count > 0) RefreshCache(written.ToArray());
             }
-            cache = null; security = null;
+            security = null;
         }
 
         LdapControl SdFlags { get { return Ldap.SdFlags(Options.SecurityMasks == SecurityMasks.None ? 7 : (int)Options.SecurityMasks); } }
