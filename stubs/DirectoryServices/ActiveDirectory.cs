@@ -11,9 +11,7 @@ namespace System.DirectoryServices
     [Flags]
     public enum ActiveDirectoryRights
     {
-        CreateChild = 1, DeleteChild = 2, ListChildren = 4, Self = 8, ReadProperty = 16, WriteProperty = 32, DeleteTree = 64, ListObject = 128,
-        ExtendedRight = 256, Delete = 65536, ReadControl = 131072, GenericExecute = 131076, GenericWrite = 131112, GenericRead = 131220,
-        WriteDacl = 262144, WriteOwner = 524288, GenericAll = 983551, Synchronize = 1048576, AccessSystemSecurity = 16777216
+        ReadProperty = 16, DeleteTree = 64, ExtendedRight = 256, Delete = 65536
     }
 
     public class ActiveDirectoryAccessRule : ObjectAccessRule
@@ -109,7 +107,7 @@ namespace System.DirectoryServices
 
 namespace System.DirectoryServices.ActiveDirectory
 {
-    public enum DirectoryContextType { Domain, Forest, DirectoryServer, ConfigurationSet, ApplicationPartition }
+    public enum DirectoryContextType { DirectoryServer = 2 }
 
     public enum ActiveDirectorySyntax
     {
@@ -123,15 +121,14 @@ namespace System.DirectoryServices.ActiveDirectory
         public DirectoryContext(DirectoryContextType contextType, string name) : this(contextType, name, null, null) { }
         public DirectoryContext(DirectoryContextType contextType, string name, string username, string password)
         {
-            ContextType = contextType; Name = name; UserName = username; this.password = password;
+            Name = name; UserName = username; this.password = password;
         }
-        public DirectoryContextType ContextType { get; }
         public string Name { get; }
         public string UserName { get; }
     }
 
     // Without credentials the context uses the connection this process already holds to the server.
-    public class ActiveDirectorySchemaProperty : IDisposable
+    public class ActiveDirectorySchemaProperty
     {
         readonly SchemaAttr a;
 
@@ -139,10 +136,8 @@ namespace System.DirectoryServices.ActiveDirectory
         {
             var c = context.password == null ? Ldap.AnyConn(context.Name) : Ldap.Conn(context.Name, context.UserName, context.password);
             if (!Ldap.Schema(c, context.Name).TryGetValue(ldapDisplayName, out a)) throw Ldap.Err(32, "Attribute " + ldapDisplayName + " not found in the schema.");
-            Name = ldapDisplayName;
         }
 
-        public string Name { get; }
         public bool IsIndexed { get { return (a.Flags & 1) != 0; } }
         public bool IsInGlobalCatalog { get { return a.GC; } }
 
@@ -172,7 +167,5 @@ namespace System.DirectoryServices.ActiveDirectory
                 }
             }
         }
-
-        public void Dispose() { }
     }
 }

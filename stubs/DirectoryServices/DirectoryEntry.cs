@@ -10,8 +10,8 @@ using Novell.Directory.Ldap;
 
 namespace System.DirectoryServices
 {
-    [Flags] public enum AuthenticationTypes { None = 0, Secure = 1, Encryption = 2, SecureSocketsLayer = 2, ReadonlyServer = 4, Anonymous = 16, FastBind = 32, Signing = 64, Sealing = 128, Delegation = 256, ServerBind = 512 }
-    [Flags] public enum SecurityMasks { None = 0, Owner = 1, Group = 2, Dacl = 4, Sacl = 8 }
+    [Flags] public enum AuthenticationTypes { Secure = 1 }
+    [Flags] public enum SecurityMasks { None = 0, Dacl = 4 }
     public class DirectoryEntryConfiguration { public SecurityMasks SecurityMasks { get; set; } }
 
     public class DirectoryEntry : IDisposable
@@ -22,7 +22,6 @@ namespace System.DirectoryServices
         ActiveDirectorySecurity security;
 
         public DirectoryEntry() { }
-        public DirectoryEntry(string path) { Path = path; }
         public DirectoryEntry(string path, string username, string password) : this(path, username, password, AuthenticationTypes.Secure) { }
         public DirectoryEntry(string path, string username, string password, AuthenticationTypes authenticationType)
         {
@@ -54,10 +53,6 @@ namespace System.DirectoryServices
         internal DirectoryEntry Open(string newDN) { return new DirectoryEntry(Ldap.MakePath(server, newDN), Username, Password, AuthenticationType); }
 
         public string Name { get { var d = DN(); int i = Ldap.Comma(d); return i < 0 ? d : d.Substring(0, i); } }
-        public DirectoryEntry Parent { get { var d = DN(); return Open(d.Substring(Ldap.Comma(d) + 1)); } }
-        public string SchemaClassName { get { return newClass ?? Properties["objectClass"].Cast<object>().Last().ToString(); } }
-        public Guid Guid { get { return new Guid((byte[])Properties["objectGUID"].Value); } }
-        public string NativeGuid { get { return BitConverter.ToString((byte[])Properties["objectGUID"].Value).Replace("-", "").ToLowerInvariant(); } }
         public DirectoryEntries Children { get { return new DirectoryEntries(this); } }
 
         public PropertyCollection Properties
@@ -131,7 +126,6 @@ namespace System.DirectoryServices
                 }
                 return security;
             }
-            set { security = value; security.modified = true; }
         }
 
         public void Rename(string newName)
@@ -175,7 +169,6 @@ namespace System.DirectoryServices
             else Properties[propertyName].Value = args.Length == 1 ? args[0] : args;
         }
 
-        public void Close() { }
         public void Dispose() { }
     }
 
@@ -188,16 +181,6 @@ namespace System.DirectoryServices
         {
             var e = parent.Open(name + "," + parent.DN());
             e.newClass = schemaClassName;
-            return e;
-        }
-
-        public DirectoryEntry Find(string name) { return Find(name, null); }
-
-        public DirectoryEntry Find(string name, string schemaClassName)
-        {
-            var e = parent.Open(name + "," + parent.DN());
-            e.RefreshCache();
-            if (schemaClassName != null && !e.Properties["objectClass"].Contains(schemaClassName)) throw Ldap.Err(32, "There is no such object on the server.");
             return e;
         }
 
@@ -225,7 +208,6 @@ namespace System.DirectoryServices
 
         public bool Contains(string propertyName) { PropertyValueCollection p; return values.TryGetValue(propertyName, out p) && p.Count > 0; }
         public int Count { get { return values.Values.Count(x => x.Count > 0); } }
-        public ICollection PropertyNames { get { return values.Where(x => x.Value.Count > 0).Select(x => x.Key).ToList(); } }
     }
 
     // Remembers how it changed: a set value replaces the attribute, Add and Remove add and delete values.
@@ -238,7 +220,6 @@ namespace System.DirectoryServices
 
         public string PropertyName { get; }
         public int Count { get { return list.Count; } }
-        public object this[int index] { get { return list[index]; } set { list[index] = value; Replaced(); } }
 
         public object Value
         {
@@ -255,7 +236,6 @@ namespace System.DirectoryServices
         public void Clear() { list.Clear(); Replaced(); }
         public bool Contains(object value) { return list.Contains(value); }
         public int Add(object value) { list.Add(value); if (!replace) adds.Add(value); return list.Count - 1; }
-        public void AddRange(object[] value) { foreach (var v in value) Add(v); }
 
         public void Remove(object value)
         {

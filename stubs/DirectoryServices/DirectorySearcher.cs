@@ -10,20 +10,19 @@ using Novell.Directory.Ldap.Controls;
 
 namespace System.DirectoryServices
 {
-    public enum SearchScope { Base = 0, OneLevel = 1, Subtree = 2 }
+    public enum SearchScope { OneLevel = 1, Subtree = 2 }
     public enum SortDirection { Ascending, Descending }
 
     public class SortOption
     {
         public SortOption() { }
         public SortOption(string propertyName, SortDirection direction) { PropertyName = propertyName; Direction = direction; }
-        public string PropertyName { get; set; }
-        public SortDirection Direction { get; set; }
+        public string PropertyName { get; }
+        public SortDirection Direction { get; }
     }
 
     public class DirectorySearcher : IDisposable
     {
-        public DirectorySearcher() : this(null, null, null) { }
         public DirectorySearcher(DirectoryEntry searchRoot) : this(searchRoot, null, null) { }
         public DirectorySearcher(DirectoryEntry searchRoot, string filter) : this(searchRoot, filter, null) { }
         public DirectorySearcher(DirectoryEntry searchRoot, string filter, string[] propertiesToLoad)
@@ -33,8 +32,8 @@ namespace System.DirectoryServices
             if (propertiesToLoad != null) PropertiesToLoad.AddRange(propertiesToLoad);
         }
 
-        public DirectoryEntry SearchRoot { get; set; }
-        public string Filter { get; set; }
+        public DirectoryEntry SearchRoot { get; }
+        public string Filter { get; }
         public StringCollection PropertiesToLoad { get; } = new StringCollection();
         public SearchScope SearchScope { get; set; } = SearchScope.Subtree;
         public int PageSize { get; set; }
@@ -43,7 +42,6 @@ namespace System.DirectoryServices
         public bool CacheResults { get; set; } = true;
         public SortOption Sort { get; set; } = new SortOption();
 
-        public SearchResult FindOne() { var r = Find(1); return r.Count > 0 ? r[0] : null; }
         public SearchResultCollection FindAll() { return Find(SizeLimit); }
 
         SearchResultCollection Find(int limit)
@@ -59,11 +57,10 @@ namespace System.DirectoryServices
         public void Dispose() { }
     }
 
-    public class SearchResultCollection : ReadOnlyCollectionBase, IDisposable
+    public class SearchResultCollection : ReadOnlyCollectionBase
     {
         internal SearchResultCollection(IEnumerable<SearchResult> results) { InnerList.AddRange(results.ToList()); }
         public SearchResult this[int index] { get { return (SearchResult)InnerList[index]; } }
-        public void Dispose() { }
     }
 
     public class SearchResult
@@ -93,14 +90,11 @@ namespace System.DirectoryServices
         }
 
         public bool Contains(string propertyName) { return values.ContainsKey(propertyName.ToLowerInvariant()); }
-        public ICollection PropertyNames { get { return values.Keys; } }
-        public int Count { get { return values.Count; } }
     }
 
     public class ResultPropertyValueCollection : ReadOnlyCollectionBase
     {
         internal ResultPropertyValueCollection(object[] values) { InnerList.AddRange(values); }
         public object this[int index] { get { return InnerList[index]; } }
-        public bool Contains(object value) { return InnerList.Contains(value); }
     }
 }

@@ -24,21 +24,20 @@ namespace System.Management
 
     public class ManagementPath
     {
-        public string Path { get; set; }
+        public string Path { get; }
         public ManagementPath(string path) { Path = path; }
     }
 
     public class ObjectQuery
     {
-        public string QueryString { get; set; }
+        public string QueryString { get; }
         public ObjectQuery(string query) { QueryString = query; }
     }
 
     public class ManagementScope
     {
-        public ManagementPath Path { get; set; }
-        public ConnectionOptions Options { get; set; }
-        public ManagementScope(string path, ConnectionOptions options) { Path = new ManagementPath(path); Options = options; }
+        public ManagementPath Path { get; }
+        public ManagementScope(string path, ConnectionOptions options) { Path = new ManagementPath(path); }
         public void Connect() { }
 
         // "\\srv\root\cimv2" is the namespace on server "srv".
