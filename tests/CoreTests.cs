@@ -14,7 +14,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void TablesRoundTripThroughXml()
+    public void D7_TablesRoundTripThroughXml()
     {
         var domain = TestDomain();
         tDomains.Domains.Clear(); tDomains.DomainsByName.Clear();
@@ -75,10 +75,11 @@ public class CoreTests
         tFolders.Folders.Insert(9, new Folder { Id = 9 });
         tFolders.Import(domain);
         Assert.NotNull(tFolders.GetRow(9));
+        tFolders.Folders.Clear();
     }
 
     [Fact]
-    public void GridColumnLayoutIsRestored()
+    public void D8_GridColumnLayoutIsRestored()
     {
         var grid = new DataGridView { Name = "CoreTestGrid" };
         grid.Columns.Add("A", "A"); grid.Columns.Add("B", "B"); grid.Columns.Add("C", "C");
@@ -103,7 +104,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void EncryptionRoundTripsAndHashes()
+    public void D9_EncryptionRoundTripsAndHashes()
     {
         Assert.Equal("123.Wxyz", "123.Wxyz".Encrypt().Decrypt());
         Assert.NotEqual("123.Wxyz", "123.Wxyz".Encrypt());
@@ -118,7 +119,7 @@ public class CoreTests
     class Person { public int Id { get; set; } public string Name { get; set; } public string Note { get; set; } }
 
     [Fact]
-    public void ChangeLogWritesOneRowPerChangedProperty()
+    public void D10_ChangeLogWritesOneRowPerChangedProperty()
     {
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -132,7 +133,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void PathAndNameHelpers()
+    public void D11_PathAndNameHelpers()
     {
         Assert.Equal("srv", @"\\srv\share".GetServerName());
         Assert.Equal("", @"\\srv".GetServerName());

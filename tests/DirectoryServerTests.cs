@@ -145,7 +145,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D2_MistakesComeBackAsErrors()
+    public void DirectoryMistakesComeBackAsErrors()
     {
         var missing = "OU=Missing," + fx.OU;
         Assert.StartsWith("Error adding x to " + missing, new cUserInfo(S).New(missing, "x", "x"));

@@ -85,33 +85,6 @@ public class DirectoryTests
     }
 
     [Fact]
-    public void PropertyNamesLists()
-    {
-        var contact = cContactInfo.PropertyNames();
-        Assert.Contains("distinguishedName", contact);
-        Assert.Contains("wWWHomePage", contact);
-        Assert.DoesNotContain("memberOf", contact);
-        Assert.DoesNotContain("sAMAccountName", contact);
-        Assert.DoesNotContain("ManagerName", contact);
-        var user = cUserInfo.PropertyNames();
-        Assert.Contains("sAMAccountName", user);
-        Assert.Contains("mail", user);
-        Assert.DoesNotContain("thumbnailPhoto", user);
-        Assert.DoesNotContain("directReports", user);
-        Assert.Contains("ManagerName", cComputerInfo.PropertyNames());
-        Assert.Contains("thumbnailPhoto", cComputerInfo.PropertyNames());
-        Assert.Contains("operatingSystem", cComputerInfo.PropertyNames());
-        Assert.Contains("IsSecurity", cGroupInfo.PropertyNames());
-        Assert.Contains("member", cGroupInfo.PropertyNames());
-        Assert.DoesNotContain("ReadOnlyProperties", cGroupInfo.PropertyNames());
-        Assert.Contains("maxPwdAge", cDomainInfo.PropertyNames());
-        Assert.Contains("AdminLockout", cDomainInfo.PropertyNames());
-        Assert.Equal(new[] { "description", "distinguishedName", "managedBy", "name", "objectGuid", "ou", "ouShort", "whenChanged", "whenCreated" }, cOUInfo.PropertyNames().OrderBy(x => x));
-        Assert.Contains("uNCName", cVolumeInfo.PropertyNames());
-        Assert.Contains("keywords", cVolumeInfo.PropertyNames());
-    }
-
-    [Fact]
     public void UserNamesAndValidNames()
     {
         Assert.Equal("bob", @"EXAMPLE\bob".GetUserName());

@@ -69,7 +69,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N0MainScreenShowsTheProfilesFoldersAndRows()
+    public void N0_MainScreenShowsTheProfilesFoldersAndRows()
     {
         using (var ms = Start())
         {
@@ -89,7 +89,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N1ProfilesEditAddsDeletesAndSaves()
+    public void N1_ProfilesEditAddsDeletesAndSaves()
     {
         var domain = Seed(false);
         var drive = "/" + Environment.MachineName + "/C$/" + Name;
@@ -156,7 +156,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N2SyncAfterProfilesEditSaves()
+    public void N2_SyncAfterProfilesEditSaves()
     {
         using (var ms = Start(false))
         {
@@ -179,7 +179,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N3CategoriesAreSetChangedAndCleared()
+    public void N3_CategoriesAreSetChangedAndCleared()
     {
         using (var ms = Start())
         {
@@ -212,7 +212,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N4ACLEditNewEntry()
+    public void N4_ACLEditNewEntry()
     {
         using (var ms = Start())
         {
@@ -246,7 +246,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N4ACLEditExistingEntryUndo()
+    public void ACLEditUndoesAnExistingEntrysChange()
     {
         using (var ms = Start())
         {

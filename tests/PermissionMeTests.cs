@@ -49,7 +49,7 @@ public class PermissionMeTests
     }
 
     [Fact]
-    public void ExportGroupsWritesEachExportToExcelAndCsv()
+    public void P1_ExportGroupsWritesEachExportToExcelAndCsv()
     {
         string dir = Path.Combine(Path.GetTempPath(), "pm-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -88,7 +88,7 @@ public class PermissionMeTests
     }
 
     [Fact]
-    public void EntitySelectReturnsTheCheckedWindowsId()
+    public void P2_EntitySelectReturnsTheCheckedWindowsId()
     {
         Rows();
         var seed = new List<string> { "mroe" };

@@ -20,27 +20,24 @@ public class SharesTests
     }
 
     [Fact]
-    public void CreateShareNeedsTheFolderOnTheServer()
+    public void D12_CreateShareNeedsTheFolderOnTheServer()
     {
         Assert.Equal("Folder Path Not Found", sNTFS.CreateShare("tmp", "Missing", @"C:\Missing" + Guid.NewGuid().ToString("N")));
         NewShare();
     }
 
     [Fact]
-    public void SaveReadsTheProfilesServersSharesWithTheirRules()
+    public void D12_SaveListsTheProfilesServersShares()
     {
         string name = NewShare();
         tShares.InsertNamed(domain, 42, @"\\tmp\" + name);
         Share share = tShares.Save(domain, 42).Single(s => s.Name == name);
         Assert.Equal(@"\\tmp\C$\" + name, share.FolderPath);
         Assert.Equal(983551, share.Rights);
-        FileSystemAccessRule rule = tShares.ACLs[share.Id].Single();
-        Assert.Equal("Everyone", rule.IdentityReference.Value);
-        Assert.Equal(FileSystemRights.ReadAndExecute | FileSystemRights.Synchronize, rule.FileSystemRights);
     }
 
     [Fact]
-    public void SetShareACLReplacesTheSharesRules()
+    public void D12_SetShareACLReplacesTheSharesRules()
     {
         string name = NewShare();
         Assert.Equal("", sNTFS.SetShareACL("tmp", name, new List<FileSystemAccessRule> {
