@@ -113,34 +113,73 @@ namespace Data
         Computers
     }
 
-    public enum eViewType { User, BreakOut_Groups, User_Effective }
+    public enum eViewType
+    {
+        User,
+        BreakOut_Groups,
+        User_Effective
+    }
 
     /// <summary>
     /// Top is the folder alone, ThisFolder adds its direct children and All every level below.
     /// </summary>
-    public enum eSubFolders { Top, ThisFolder, All }
+    public enum eSubFolders
+    {
+        Top,
+        ThisFolder,
+        All
+    }
 
     [Flags]
-    public enum eSyncType { None = 0, Files = 1, Folders = 2, Profiles = 4 }
+    public enum eSyncType
+    {
+        None = 0x00000000,
+        Files = 0x00000001,
+        Folders = 0x00000002,
+        Profiles = 0x00000004
+    }
 
     /// <summary>
     /// None is the state before a save starts; Awake and Quitting must not be 0.
     /// </summary>
-    public enum eSyncStatus { None, Awake, Quitting }
+    public enum eSyncStatus
+    {
+        None,
+        Awake,
+        Quitting
+    }
 
     [Flags]
-    public enum eFileSystemType { File = 1, Folder = 2 }
+    public enum eFileSystemType
+    {
+        File = 0x00000001,
+        Folder = 0x00000002
+    }
 
-    public enum eEntityType { User }
+    public enum eEntityType
+    {
+        User
+    }
 
-    public enum eEntityReturnValue { SID }
+    public enum eEntityReturnValue
+    {
+        SID
+    }
 
     /// <summary>
     /// Win32_Share Type. In Data it hides System.Security.AccessControl.ResourceType.
     /// </summary>
-    public enum ResourceType { Disk = 0 }
+    public enum ResourceType
+    {
+        Disk = 0
+    }
 
-    public enum eRightsOutputType { ADRights = 0, Basic = 1, Advanced = 2 }
+    public enum eRightsOutputType
+    {
+        ADRights = 0,
+        Basic = 1,
+        Advanced = 2
+    }
 
     // The three rights lists of sNTFS.RightsToString. Values ascend and none is 0; in names "__"
     // shows as " / " and "_" as a space.
@@ -197,5 +236,19 @@ namespace Data
         Read_Permissions = 0x20000,
         Change_Permissions = 0x40000,
         Take_Ownership = 0x80000
+    }
+
+    /// <summary>
+    /// The directory object classes that sLDAP.Search holds a filter for.
+    /// </summary>
+    public enum eObjectClass
+    {
+        computer,
+        contact,
+        domainDNS,
+        group,
+        organizationalUnit,
+        user,
+        volume
     }
 }

@@ -62,14 +62,19 @@ namespace Data
         public string Populate(DirectoryEntry entry)
         {
             Entry = entry;
-            if (entry == null) return Error = (distinguishedName ?? "Entry") + " not found in Active Directory";
+            if (entry == null)
+            {
+                Error = (distinguishedName ?? "Entry") + " not found in Active Directory";
+                return Error;
+            }
             try
             {
                 entry.RefreshCache();
             }
             catch (Exception e)
             {
-                return Error = "Error reading " + entry.Path + ":  " + e.Message;
+                Error = "Error reading " + entry.Path + ":  " + e.Message;
+                return Error;
             }
             return PopulateSub(true);
         }
@@ -85,7 +90,11 @@ namespace Data
         public string Populate(string name)
         {
             var entry = sLDAP.GetPerson(ServerName, name);
-            if (entry == null) return Error = name + " not found in Active Directory";
+            if (entry == null)
+            {
+                Error = name + " not found in Active Directory";
+                return Error;
+            }
             return Populate(entry);
         }
 
@@ -124,7 +133,11 @@ namespace Data
         public string Save(bool refresh)
         {
             Error = "";
-            if (Entry == null) return Error = distinguishedName + " not found in Active Directory";
+            if (Entry == null)
+            {
+                Error = distinguishedName + " not found in Active Directory";
+                return Error;
+            }
             string attribute = "";
             try
             {
@@ -159,12 +172,13 @@ namespace Data
             try
             {
                 Entry.Rename(distinguishedName.Substring(0, distinguishedName.IndexOf('=') + 1) + newName);
-                return Populate(Entry);
+                Populate(Entry);
             }
             catch (Exception e)
             {
-                return Error = "Error renaming " + name + " to " + newName + ":  " + e.Message;
+                Error = "Error renaming " + name + " to " + newName + ":  " + e.Message;
             }
+            return Error;
         }
 
         /// <summary>
@@ -177,15 +191,20 @@ namespace Data
             {
                 using (var parent = sLDAP.GetDirectoryEntry(ServerName, newOU))
                 {
-                    if (parent == null) return Error = newOU + " not found in Active Directory";
-                    Entry.MoveTo(parent);
+                    if (parent == null)
+                        Error = newOU + " not found in Active Directory";
+                    else
+                    {
+                        Entry.MoveTo(parent);
+                        Populate(Entry);
+                    }
                 }
-                return Populate(Entry);
             }
             catch (Exception e)
             {
-                return Error = "Error moving " + name + " to " + newOU + ":  " + e.Message;
+                Error = "Error moving " + name + " to " + newOU + ":  " + e.Message;
             }
+            return Error;
         }
 
         /// <summary>
@@ -217,17 +236,22 @@ namespace Data
             {
                 using (var parent = sLDAP.GetDirectoryEntry(ServerName, parentDN))
                 {
-                    if (parent == null) return Error = parentDN + " not found in Active Directory";
-                    Entry = parent.Children.Add(prefix + name, objectClass);
-                    Entry.CommitChanges();
+                    if (parent == null)
+                        Error = parentDN + " not found in Active Directory";
+                    else
+                    {
+                        Entry = parent.Children.Add(prefix + name, objectClass);
+                        Entry.CommitChanges();
+                        Populate(Entry);
+                    }
                 }
-                return Populate(Entry);
             }
             catch (Exception e)
             {
                 Entry = null;
-                return Error = "Error adding " + name + " to " + parentDN + ":  " + e.Message;
+                Error = "Error adding " + name + " to " + parentDN + ":  " + e.Message;
             }
+            return Error;
         }
 
         public cBaseInfo GetCopy()

@@ -60,8 +60,8 @@ public static string Export<T>(List<T> list, string[] columns, string title)
         file = GetFile(false, "Excel Files (*.xls;*.xlsx;)|*.xls;*.xlsx;|All Files (*.*)|*.*", "xlsx");
         if (sCore.Empty(file)) return "";
         
-        // Excel is started by its COM class id, and the instance stays hidden. If Excel is not
-        // installed this throws, and the error is reported by the catch below.
+        // Excel is started through its Application class, and the instance stays hidden. If Excel
+        // is not installed this throws, and the error is reported by the catch below.
         objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
         // With alerts off, SaveAs over an existing file does not wait on a prompt that nobody can
         // see in the hidden instance.

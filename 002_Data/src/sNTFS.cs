@@ -336,13 +336,20 @@ namespace Data
         /// </summary>
         public static void CanonicalizeDacl(DirectorySecurity security)
         {
-            var descriptor = new RawSecurityDescriptor(security.GetSecurityDescriptorSddlForm(AccessControlSections.Access));
-            var aces = descriptor.DiscretionaryAcl.Cast<GenericAce>().OrderBy(x => (x.AceFlags & AceFlags.Inherited) != 0 ? 2 : x.AceType == AceType.AccessDenied || x.AceType == AceType.AccessDeniedObject ? 0 : 1).ToList();
-            var dacl = new RawAcl(descriptor.DiscretionaryAcl.Revision, aces.Count);
+            RawSecurityDescriptor descriptor = new RawSecurityDescriptor(
+                security.GetSecurityDescriptorSddlForm(AccessControlSections.Access));
+
+            List<GenericAce> aces = descriptor.DiscretionaryAcl.Cast<GenericAce>()
+                .OrderBy(x => (x.AceFlags & AceFlags.Inherited) != 0 ? 2 :
+                    (x.AceType == AceType.AccessDenied || x.AceType == AceType.AccessDeniedObject) ? 0 : 1)
+                .ToList();
+
+            RawAcl dacl = new RawAcl(descriptor.DiscretionaryAcl.Revision, aces.Count);
             for (int i = 0; i < aces.Count; i++)
                 dacl.InsertAce(i, aces[i]);
             descriptor.DiscretionaryAcl = dacl;
-            security.SetSecurityDescriptorSddlForm(descriptor.GetSddlForm(AccessControlSections.Access), AccessControlSections.Access);
+            security.SetSecurityDescriptorSddlForm(descriptor.GetSddlForm(AccessControlSections.Access),
+                AccessControlSections.Access);
         }
 
         public static long Size(this DirectoryInfo folder)

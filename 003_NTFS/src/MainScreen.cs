@@ -19,15 +19,14 @@ namespace NTFS
 
         Domain Domain;
         Profile Profile;
-        DataGridView FoldersGrid = new DataGridView { Name = "FoldersGrid", Dock = DockStyle.Left, Width = 420 };
-        DataGridView RulesGrid = new DataGridView { Name = "RulesGrid", Dock = DockStyle.Fill };
-        ToolStripComboBox cboView = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 
         Folder Folder { get { return FoldersGrid.CurrentRow == null ? null : FoldersGrid.CurrentRow.DataBoundItem as Folder; } }
         vACE ACE { get { return RulesGrid.CurrentRow == null ? null : RulesGrid.CurrentRow.DataBoundItem as vACE; } }
 
         public MainScreen()
         {
+            InitializeComponent();
+
             tSettings.Import();
             tDomains.Import();
             tGridColumns.Import();
@@ -49,30 +48,49 @@ namespace NTFS
             tApprovers.Import(Domain);
             Profile = tProfiles.GetRow(tSettings.Setting.InitialProfile) ?? tProfiles.Select(Domain).FirstOrDefault() ?? tProfiles.Insert(Domain, "Default");
 
-            Text = sCore.Product + sCore.TrialSuffix + " - " + Domain.Name + " - " + Profile.Name;
-            Width = 1100;
-            Height = 600;
-            var tools = new ToolStrip();
-            tools.Items.Add("Folders", null, (s, e) => Launch(new ProfilesEdit(Profile.Id)));
-            tools.Items.Add("Category", null, (s, e) => { if (Folder != null) Launch(new Approvers(Domain, Folder)); });
-            tools.Items.Add("New Entry", null, (s, e) => { if (Folder != null) Launch(new ACLEdit(Domain, null, Folder, eFileSystemType.Folder, true)); });
-            tools.Items.Add("Edit Entry", null, (s, e) => { if (ACE != null) Launch(new ACLEdit(Domain, ACE, ACE.Folder, eFileSystemType.Folder, false)); });
-            tools.Items.Add("Sync", null, (s, e) => { SyncTypes |= eSyncType.Profiles; Sync(); });
-            tools.Items.Add(new ToolStripLabel("View"));
-            tools.Items.Add(cboView);
-            cboView.Items.AddRange(Enum.GetNames(typeof(eViewType)));
-            cboView.SelectedIndex = 0;
-            cboView.SelectedIndexChanged += (s, e) => RefreshRules();
-            sCore.InitiateGrid(FoldersGrid);
-            sCore.InitiateGrid(RulesGrid);
-            FoldersGrid.SelectionChanged += (s, e) => RefreshRules();
-            Controls.Add(RulesGrid);
-            Controls.Add(FoldersGrid);
-            Controls.Add(tools);
+            this.Text = sCore.Product + sCore.TrialSuffix + " - " + Domain.Name + " - " + Profile.Name;
 
             SyncTypes = eSyncType.Profiles;
             Sync();
         }
+
+        #region Event Handlers
+        private void btnFolders_Click(object sender, EventArgs e)
+        {
+            Launch(new ProfilesEdit(Profile.Id));
+        }
+
+        private void btnCategory_Click(object sender, EventArgs e)
+        {
+            if (Folder != null) Launch(new Approvers(Domain, Folder));
+        }
+
+        private void btnNewEntry_Click(object sender, EventArgs e)
+        {
+            if (Folder != null) Launch(new ACLEdit(Domain, null, Folder, eFileSystemType.Folder, true));
+        }
+
+        private void btnEditEntry_Click(object sender, EventArgs e)
+        {
+            if (ACE != null) Launch(new ACLEdit(Domain, ACE, ACE.Folder, eFileSystemType.Folder, false));
+        }
+
+        private void btnSync_Click(object sender, EventArgs e)
+        {
+            SyncTypes |= eSyncType.Profiles;
+            Sync();
+        }
+
+        private void cboView_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            RefreshRules();
+        }
+
+        private void FoldersGrid_SelectionChanged(object sender, EventArgs e)
+        {
+            RefreshRules();
+        }
+        #endregion
 
         void Launch(Form form)
         {
@@ -115,5 +133,120 @@ namespace NTFS
             tGridColumns.Export();
             base.OnFormClosing(e);
         }
+
+        #region Designer Code
+        private ToolStrip toolStrip1;
+        private ToolStripButton btnFolders;
+        private ToolStripButton btnCategory;
+        private ToolStripButton btnNewEntry;
+        private ToolStripButton btnEditEntry;
+        private ToolStripButton btnSync;
+        private ToolStripLabel lblView;
+        private ToolStripComboBox cboView;
+        private DataGridView FoldersGrid;
+        private DataGridView RulesGrid;
+
+        private void InitializeComponent()
+        {
+            this.toolStrip1 = new ToolStrip();
+            this.btnFolders = new ToolStripButton();
+            this.btnCategory = new ToolStripButton();
+            this.btnNewEntry = new ToolStripButton();
+            this.btnEditEntry = new ToolStripButton();
+            this.btnSync = new ToolStripButton();
+            this.lblView = new ToolStripLabel();
+            this.cboView = new ToolStripComboBox();
+            this.FoldersGrid = new DataGridView();
+            this.RulesGrid = new DataGridView();
+            this.toolStrip1.SuspendLayout();
+            this.SuspendLayout();
+
+            // 
+            // toolStrip1
+            // 
+            this.toolStrip1.Items.AddRange(new ToolStripItem[] { this.btnFolders, this.btnCategory, this.btnNewEntry, this.btnEditEntry, this.btnSync, this.lblView, this.cboView });
+            this.toolStrip1.Name = "toolStrip1";
+
+            // 
+            // btnFolders
+            // 
+            this.btnFolders.Name = "btnFolders";
+            this.btnFolders.Text = "Folders";
+            this.btnFolders.Click += new EventHandler(this.btnFolders_Click);
+
+            // 
+            // btnCategory
+            // 
+            this.btnCategory.Name = "btnCategory";
+            this.btnCategory.Text = "Category";
+            this.btnCategory.Click += new EventHandler(this.btnCategory_Click);
+
+            // 
+            // btnNewEntry
+            // 
+            this.btnNewEntry.Name = "btnNewEntry";
+            this.btnNewEntry.Text = "New Entry";
+            this.btnNewEntry.Click += new EventHandler(this.btnNewEntry_Click);
+
+            // 
+            // btnEditEntry
+            // 
+            this.btnEditEntry.Name = "btnEditEntry";
+            this.btnEditEntry.Text = "Edit Entry";
+            this.btnEditEntry.Click += new EventHandler(this.btnEditEntry_Click);
+
+            // 
+            // btnSync
+            // 
+            this.btnSync.Name = "btnSync";
+            this.btnSync.Text = "Sync";
+            this.btnSync.Click += new EventHandler(this.btnSync_Click);
+
+            // 
+            // lblView
+            // 
+            this.lblView.Name = "lblView";
+            this.lblView.Text = "View";
+
+            // 
+            // cboView
+            // 
+            this.cboView.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.cboView.Items.AddRange(Enum.GetNames(typeof(eViewType)));
+            this.cboView.Name = "cboView";
+            this.cboView.SelectedIndex = 0;
+            this.cboView.SelectedIndexChanged += new EventHandler(this.cboView_SelectedIndexChanged);
+
+            // 
+            // FoldersGrid
+            // 
+            sCore.InitiateGrid(this.FoldersGrid);
+            this.FoldersGrid.Dock = DockStyle.Left;
+            this.FoldersGrid.Name = "FoldersGrid";
+            this.FoldersGrid.Width = 420;
+            this.FoldersGrid.SelectionChanged += new EventHandler(this.FoldersGrid_SelectionChanged);
+
+            // 
+            // RulesGrid
+            // 
+            sCore.InitiateGrid(this.RulesGrid);
+            this.RulesGrid.Dock = DockStyle.Fill;
+            this.RulesGrid.Name = "RulesGrid";
+
+            // 
+            // MainScreen
+            // 
+            this.Controls.Add(this.RulesGrid);
+            this.Controls.Add(this.FoldersGrid);
+            this.Controls.Add(this.toolStrip1);
+            this.Height = 600;
+            this.Name = "MainScreen";
+            this.Width = 1100;
+            this.toolStrip1.ResumeLayout(false);
+            this.toolStrip1.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+        #endregion
     }
 }
