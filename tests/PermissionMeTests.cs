@@ -70,6 +70,8 @@ public class PermissionMeTests
             Assert.StartsWith(job[1] + "\t", lines[0]);
             Assert.StartsWith("\"Sales\"\t", lines[1]);
             Assert.Contains("\"" + job[2] + "\"", lines[1]);
+            // A member row names the member's type, found in the loaded users.
+            if (job[1] == "GroupName") Assert.Contains("\"Jane Doe\"\t\"OU=Staff\"\t\"user\"", lines[1]);
         }
         Directory.Delete(dir, true);
     }
