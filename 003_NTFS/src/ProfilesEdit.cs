@@ -114,15 +114,13 @@ namespace NTFS
 
 			// Only the immediate subfolders are added. The chosen folder itself is not.
 			var subFolders = dirInfo.GetDirectories();
+			var domain = tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId);
 			foreach (var subFolder in subFolders)
 			{
 				// The trial's folder limit holds for each subfolder added.
-				if (!sCore.Empty(sCore.TrialSuffix) && tShares.Shares.Count >= sNTFS.MaxFolders)
-				{
-					MessageBox.Show("You may only add up to 3 Folders in the Trial Version");
+				if (TrialLimitReached())
 					break;
-				}
-				var share = tShares.InsertNamed(tDomains.GetRow(tProfiles.GetRow(ProfileId).DomainId), ProfileId, dirInfo + @"\" + subFolder.Name);
+				var share = tShares.InsertNamed(domain, ProfileId, dirInfo + @"\" + subFolder.Name);
 				share.ProfileId = ProfileId;
 			}
 
@@ -175,16 +173,25 @@ namespace NTFS
 				return null;
 			}
 
-            // The folder limit applies only when TrialSuffix is non-empty, and only after the path
-            // is known to exist.
-            if (!sCore.Empty(sCore.TrialSuffix) && tShares.Shares.Count >= sNTFS.MaxFolders)
-            {
-                MessageBox.Show("You may only add up to 3 Folders in the Trial Version");
+            // The folder limit applies only after the path is known to exist.
+            if (TrialLimitReached())
                 return null;
-            }
 
 
             return dirInfo;
+		}
+
+		/// <summary>
+		/// The folder limit applies only when TrialSuffix is non-empty; it counts the folders of
+		/// all profiles.
+		/// </summary>
+		private bool TrialLimitReached()
+		{
+			if (sCore.Empty(sCore.TrialSuffix) || tShares.Shares.Count < sNTFS.MaxFolders)
+				return false;
+
+			MessageBox.Show("You may only add up to 3 Folders in the Trial Version");
+			return true;
 		}
 
 		private void btnDeleteShare_Click(object sender, EventArgs e)
