@@ -277,10 +277,10 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
 
         var group = NewName("g");
         file = Workbook(new object[] { "GroupName", "GroupOU", "GroupType", "Member", "MemberOU", "Description", "Notes" },
-            new object[] { group, ou, "Universal Distribution", name, ou, "Team", "Notes here" });
+            new object[] { group, ou, "Domain Local Security", name, ou, "Team", "Notes here" });
         Import(file, () => sExcel.ImportGroups(fx.Domain, S, true));
         var info = new cGroupInfo(S, "CN=" + group + "," + fx.OU);
-        Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, false }, new object[] { info.description, info.info, info.member.Single(), info.IsUniversal, info.IsSecurity });
+        Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, true }, new object[] { info.description, info.info, info.member.Single(), info.IsDomainLocal, info.IsSecurity });
         Assert.Equal("group", tUsers.GetByDN(info.distinguishedName).Class);
     }
 

@@ -91,9 +91,11 @@ namespace Data
                     else
                     {
                         // sAMAccountName is set before the first commit, so it always equals the
-                        // new CN.
+                        // new CN. A type set before New is written with it, as the directory
+                        // refuses some later type changes; without one the directory's default stays.
                         Entry = parentEntry.Children.Add("CN=" + newName, "group");
                         Entry.Properties["sAMAccountName"].Value = newName;
+                        if (groupType != 0) Entry.Properties["groupType"].Value = groupType;
                         Entry.CommitChanges();
                         Populate(Entry);
                     }

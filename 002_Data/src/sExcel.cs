@@ -899,6 +899,13 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
                     cGroupInfo group = new cGroupInfo(ServerName, Path);
                     if (group.Entry == null)
                         {
+                        // The type flags come from substrings, so "Global Security" sets both
+                        // IsGlobal and IsSecurity.
+                        group.IsGlobal = typeString.ToLower().Contains("global");
+                        group.IsUniversal = typeString.ToLower().Contains("universal");
+                        group.IsDomainLocal = typeString.ToLower().Contains("domain local");
+                        group.IsSecurity = typeString.ToLower().Contains("security");
+
                         result = group.New(dcString, name);
                         if (!sCore.Empty(result))
                             {
@@ -908,19 +915,12 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
                             continue;
                             }
 
-                        // The type flags come from substrings, so "Global Security" sets both
-                        // IsGlobal and IsSecurity.
-                        group.IsGlobal = typeString.ToLower().Contains("global");
-                        group.IsUniversal = typeString.ToLower().Contains("universal");
-                        group.IsDomainLocal = typeString.ToLower().Contains("domain local");
-                        group.IsSecurity = typeString.ToLower().Contains("security");
-
                         group.mail = Email == 0 ? "" : CellHandler(objWorkSheet, i, Email);
                         group.description = Description == 0 ? "" : CellHandler(objWorkSheet, i, Description);
                         group.info = Notes == 0 ? "" : CellHandler(objWorkSheet, i, Notes);
 
                         // Save all the fields for the Group to the LDAP object
-                        group.Save(false);
+                        result = group.Save(false);
                         if (!sCore.Empty(result))
                             {
                             range.Style = ErrorStyle1;

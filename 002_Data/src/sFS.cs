@@ -24,7 +24,8 @@ namespace Data
         {
             var used = DriveInfo.GetDrives().Select(d => char.ToUpper(d.Name[0])).ToList();
             var letter = "ZYXWVUTSRQPONMLKJIHGFED".First(c => !used.Contains(c));
-            var result = sNTFS.WNetAddConnection(IntPtr.Zero, new cNetUse { LocalName = letter + ":", RemoteName = path }, null, null, 0);
+            // Type 1 is RESOURCETYPE_DISK, which a mapping with a local name needs.
+            var result = sNTFS.WNetAddConnection(IntPtr.Zero, new cNetUse { Type = 1, LocalName = letter + ":", RemoteName = path }, null, null, 0);
             if (result != 0)
                 throw new Win32Exception(result);
             return letter;

@@ -23,7 +23,7 @@ namespace Data
         [DllImport("mpr.dll", CharSet = CharSet.Auto, EntryPoint = "WNetAddConnection3")]
         public static extern int WNetAddConnection(IntPtr owner, cNetUse netResource, string password, string userId, int flags);
 
-        [DllImport("Mpr.dll", EntryPoint = "WNetCancelConnection2")]
+        [DllImport("Mpr.dll", CharSet = CharSet.Auto, EntryPoint = "WNetCancelConnection2")]
         internal static extern int WNetCancelConnection(
             [MarshalAs(UnmanagedType.LPTStr)] string name,
             [MarshalAs(UnmanagedType.U4)] int flags,
