@@ -217,6 +217,7 @@ public class NtfsTests : IDisposable
         using (var ms = Start())
         {
             string principal = null;
+            bool stayedOpen = false;
             Dialogs.On<EntitySelect>(f =>
             {
                 f.List.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "Administrator").Checked = true;
@@ -234,14 +235,30 @@ public class NtfsTests : IDisposable
                 Call(f, "btnSave_Click");
                 Tick(f, "chkThisFolder");
                 Call(f, "btnSave_Click");
+                // Save runs UpdateACL, whose write needs Windows: its error is shown, and the
+                // dialog stays open with the entry once the worker has ended.
+                var wait = new Timer { Interval = 50 };
+                wait.Tick += (s, e) =>
+                {
+                    if (Get<System.Threading.Thread>(f, "Thread").IsAlive) return;
+                    wait.Dispose();
+                    Call(f, "Timer_Tick");
+                    stayedOpen = f.Visible;
+                    Call(f, "btnCancel_Click");
+                };
+                wait.Start();
             });
             Click(ms, "New Entry");
             Assert.Equal(@"EXAMPLE\Administrator", principal);
+            Assert.True(stayedOpen);
+            Assert.StartsWith("Error trying to Save the Access Control Entry:", Dialogs.Messages.Last());
+
+            // A folder that is gone is reported, and the dialog closes before it shows.
+            sCore.FormLauncher(new ACLEdit(Get<Domain>(ms, "Domain"), null, new Folder { FullName = "/tmp/" + Name + "/Gone" }, eFileSystemType.Folder, true), ms, null, true);
+            Assert.Equal("/tmp/" + Name + "/Gone does not exist", Dialogs.Messages.Last());
         }
         Assert.Equal(new[] { "You must specify a Security Principal AND at least one Right", "You must specify a Security Principal AND at least one Right",
             "This Permissions Entry must apply to at least ONE of:  Files, Subfolders or This Folder" }, Dialogs.Messages.Take(3));
-        // Save runs UpdateACL, whose write needs Windows: its error is caught and shown, and the dialog closes.
-        Assert.StartsWith("Error trying to Save the Access Control Entry:", Dialogs.Messages.Last());
         Assert.Empty(Dialogs.Errors);
     }
 

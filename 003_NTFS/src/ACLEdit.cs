@@ -50,7 +50,8 @@ namespace NTFS
             if (!FileInfo.Exists)
                {
                MessageBox.Show(folder.FullName + " does not exist");
-               Close();
+               // The form has no handle yet, so it is closed as soon as it loads.
+               Load += delegate { Close(); };
                return;
                }
                
@@ -66,7 +67,7 @@ namespace NTFS
             if (FolderInfo==null)
                {
                MessageBox.Show(folder.FullName + " does not exist");
-               Close();
+               Load += delegate { Close(); };
                return;
                }
                
@@ -210,6 +211,10 @@ namespace NTFS
          
          MessageBar.Text = "Updating Permissions Entry";
          
+         // A save still running is not started again.
+         if (Thread!=null && Thread.IsAlive)
+            return false;
+            
          Thread = new Thread(UpdateACL);
          Thread.Start(newRule);
          // This always returns false, so btnSave_Click never closes the form itself. Timer_Tick
@@ -258,10 +263,13 @@ namespace NTFS
                MessageBox.Show("Error trying to Save the Access Control Entry:  " + x.Message);
                
                Trace.WriteLine("Error trying to Save ACE: " + x.ToString());
+               
+               // The form stays open with the user's edits, so they can be changed and saved again.
+               SyncStatus = eSyncStatus.None;
+               return;
                }
             }
             
-         MessageBar.Text = "Permissions Updated";
          SyncStatus = eSyncStatus.Quitting; 
          } //Update ACL
          
@@ -271,7 +279,10 @@ namespace NTFS
          MessageBar.ProgressIndicator(SyncStatus==eSyncStatus.Awake);
       
          if (SyncStatus==eSyncStatus.Quitting)
+            {
+            MessageBar.Text = "Permissions Updated";
             Close();
+            }
          } //Timer_Tick
 
       void btnSave_Click(object sender,EventArgs e)

@@ -234,6 +234,7 @@ namespace NTFS
 			dialog.ShowDialog(this);
 			if (!sCore.Empty(dialog.SelectedPath))
 				txtShareName.Text = dialog.SelectedPath;
+			dialog.Dispose();
 		}
 
         private void chkAll_CheckedChanged(object sender, EventArgs e)
