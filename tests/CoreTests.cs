@@ -43,7 +43,7 @@ public class CoreTests
         tFolders.SubFolders.Insert(1, new List<string> { @"\\srv\share\dir\a" });
         tFolders.Export(domain);
         tFolders.Folders.Clear(); tFolders.SubFolders.Clear();
-        tFolders.Import(domain);
+        Assert.True(tFolders.Import(domain));
         Assert.Null(tFolders.GetRow(1).UpdatedACL);
         Assert.Equal("a", tFolders.GetRow(@"\\srv\share\dir\a").Name);
         Assert.Equal(share.Id, tFolders.FoldersByShare[share.Id].ShareId);
@@ -73,7 +73,7 @@ public class CoreTests
         // A missing folders file keeps the folders in memory.
         tFolders.Folders.Clear();
         tFolders.Folders.Insert(9, new Folder { Id = 9 });
-        tFolders.Import(domain);
+        Assert.False(tFolders.Import(domain));
         Assert.NotNull(tFolders.GetRow(9));
         tFolders.Folders.Clear();
     }
@@ -112,7 +112,11 @@ public class CoreTests
         Assert.Equal("", "not base 64!".Decrypt());
         Assert.Equal("", "".Encrypt());
         Assert.Equal(32, "x".Hash().Length);
-        Assert.NotEqual("x".Hash(), "x".SaltedHash());
+        // Each salted digest has its own salt, and its salt gives it again.
+        var digest = "x".SaltedHash();
+        Assert.NotEqual(digest, "x".SaltedHash());
+        Assert.Equal(digest, "x".SaltedHash(digest.Take(16).ToArray()));
+        Assert.NotEqual(digest, "y".SaltedHash(digest.Take(16).ToArray()));
         Assert.Equal("0A FF", new byte[] { 10, 255 }.HexString());
     }
 
@@ -125,11 +129,15 @@ public class CoreTests
         Directory.CreateDirectory(folder);
         sChangeLog.Initialize("Test", folder, false);
         sChangeLog.WriteChanges(new Person { Id = 4, Name = "a,b", Note = "same" }, new Person { Id = 4, Name = "say \"hi\"", Note = "same" }, "person", "Id");
-        sChangeLog.Initialize("Other", folder, false);
+        // Without a folder the log goes to the data folder.
+        var other = "Other" + Guid.NewGuid().ToString("N");
+        sChangeLog.Initialize(other, "", false);
+        Assert.True(File.Exists(sCore.DataDirectory + "\\" + other + "_ChangeLog_.csv"));
+        File.Delete(sCore.DataDirectory + "\\" + other + "_ChangeLog_.csv");
         var lines = File.ReadAllLines(Path.Combine(folder, "Test_ChangeLog_.csv"));
         Assert.Equal("DateTime,UserName,ObjectType,Id,Field,ValueBefore,ValueAfter", lines[0]);
         Assert.Equal(2, lines.Length);
-        Assert.EndsWith(",person,4,Name,\"a,b\",say \"\"hi\"\"", lines[1]);
+        Assert.EndsWith(",person,4,Name,\"a,b\",\"say \"\"hi\"\"\"", lines[1]);
     }
 
     [Fact]

@@ -94,6 +94,12 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
 
         Assert.True(sLDAP.GetCount(S, "(objectClass=user)") >= 4);
         Assert.True(sLDAP.GetLoadRate(S, "(objectClass=user)") > 0);
+
+        // A refresh of a known domain keeps its connection settings.
+        tDomains.GetRow("EXAMPLE").Port = 636;
+        tDomains.GetRow("EXAMPLE").UseSSL = true;
+        tDomains.SaveDomain(S);
+        Assert.Equal(new object[] { 636, true }, new object[] { tDomains.GetRow("EXAMPLE").Port, tDomains.GetRow("EXAMPLE").UseSSL });
     }
 
     [Fact]
@@ -132,6 +138,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         Assert.True(tOUs.Save(S, fx.Domain));
         var renamed = "OU=x," + fx.OU;
         Assert.Equal("x", tOUs.Rename(fx.Domain, sub, renamed).Name);
+        Assert.Equal(new[] { fx.OU, cDN.GetOU(renamed, true) }, new[] { tOUs.Get(renamed).OU1, tOUs.Get(renamed).ShortName });
         var leaf = sLDAP.AddOU(S, NewName("o"), fx.OU).Properties["distinguishedName"].Value.ToString();
         Assert.True(tOUs.Save(S, fx.Domain));
         Assert.Equal("", tOUs.Delete(S, fx.Domain, leaf));
@@ -269,6 +276,11 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
         file = Workbook(new object[] { "Name", "OU", "Title" }, new object[] { name, ou, "Chief" });
         Import(file, () => sExcel.ImportUsers(fx.Domain, S, false, true));
         Assert.Equal("Chief", new cUserInfo(S, user.distinguishedName).title);
+        // Without an OU column the user is found by name; a lone drive letter gets its colon.
+        file = Workbook(new object[] { "Name", "Title", "HomeDrive", "HomeDirectory" }, new object[] { name, "Head", "h", "/tmp/" + NewName("h") + "/%username%" });
+        Import(file, () => sExcel.ImportUsers(fx.Domain, S, false, true));
+        var head = new cUserInfo(S, user.distinguishedName);
+        Assert.Equal(new[] { "Head", "H:" }, new[] { head.title, head.homeDrive });
 
         var contact = NewName("c");
         file = Workbook(new object[] { "Name", "OU", "Company" }, new object[] { contact, ou, "Acme" });
@@ -277,8 +289,12 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
 
         var group = NewName("g");
         file = Workbook(new object[] { "GroupName", "GroupOU", "GroupType", "Member", "MemberOU", "Description", "Notes" },
-            new object[] { group, ou, "Domain Local Security", name, ou, "Team", "Notes here" });
+            new object[] { group, ou, "Domain Local Security", name, ou, "Team", "Notes here" },
+            new object[] { manager.name, ou, "Global Security", name, ou, "", "" });
         Import(file, () => sExcel.ImportGroups(fx.Domain, S, true));
+        // The second row names a user, which takes no members: the row says so.
+        using (var wb = new XLWorkbook(file))
+            Assert.Equal("Cannot Add Member", wb.Worksheet(1).Cell(3, 8).GetText());
         var info = new cGroupInfo(S, "CN=" + group + "," + fx.OU);
         Assert.Equal(new object[] { "Team", "Notes here", user.distinguishedName, true, true }, new object[] { info.description, info.info, info.member.Single(), info.IsDomainLocal, info.IsSecurity });
         Assert.Equal("group", tUsers.GetByDN(info.distinguishedName).Class);

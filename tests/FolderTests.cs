@@ -64,6 +64,11 @@ public class FolderTests
         Assert.True(profile.IsActive);
         Assert.Equal("Finance", tFolders.GetRow(root + "/a").Approver);
         Assert.Equal("", tFolders.GetRow(root + "/b").Approver);
+
+        // A rescan after all of a folder's subfolders are gone lists none of them.
+        Directory.Delete(root + "/a/c");
+        tFolders.SaveProfile(domain, profile);
+        Assert.Empty(tFolders.SelectSubFolders(tFolders.GetRow(root + "/a"), false));
     }
 
     [Fact]
@@ -86,6 +91,8 @@ public class FolderTests
             tACLs.SaveACLs(profile, null, eSubFolders.All);
             Assert.All(folders, f => Assert.Equal(f.FullName, tACLs.GetRow(f.FullName).Path));
         }
+        // Reading an ACL needs Windows: here the read fails, and Refresh says so.
+        Assert.StartsWith("Folder Set/Get Access Control Error for " + root, tACLs.GetRow(root).Refresh(false));
     }
 
     [Fact]
@@ -122,6 +129,13 @@ public class FolderTests
         Assert.Equal(new[] { "Administrators", "jdoe" }, users.Select(x => x.WindowsId));
         var jane = users[1];
         Assert.Equal(new object[] { "user", "Jane Doe", "Staff", 1001, "Finance", 0x20089 }, new object[] { jane.Class, jane.LDAPName, jane.Group, jane.UserId, jane.Approver, jane.Rights });
+
+        // Groups nested in each other: the enclosing group stays one row instead of being expanded again.
+        const string TeamDN = "CN=Team,OU=Groups,DC=ftest,DC=test";
+        tUsers.Users[TeamDN] = new User { Id = 1003, DomainId = 77, Class = "group", Name = "Team", WindowsId = "team", DistinguishedName = TeamDN };
+        tGroups.Groups[GroupDN] = new cGroupInfo("") { member = new List<string> { UserDN, TeamDN } };
+        tGroups.Groups[TeamDN] = new cGroupInfo("") { member = new List<string> { GroupDN } };
+        Assert.Equal(new[] { "Administrators", "jdoe", "staff" }, tACLs.SelectDisplay(rules, domain, eViewType.User_Effective).Select(x => x.WindowsId));
     }
 
     [Fact]

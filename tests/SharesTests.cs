@@ -23,7 +23,8 @@ public class SharesTests
     public void D12_CreateShareNeedsTheFolderOnTheServer()
     {
         Assert.Equal("Folder Path Not Found", sNTFS.CreateShare("tmp", "Missing", @"C:\Missing" + Guid.NewGuid().ToString("N")));
-        NewShare();
+        string name = NewShare();
+        Assert.Equal("Cannot Create Share:  Win32_Share.Create returned 22", sNTFS.CreateShare("tmp", name, @"C:\" + name));
     }
 
     [Fact]

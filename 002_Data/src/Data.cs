@@ -164,7 +164,8 @@ namespace Data {
                 } catch (System.Threading.ThreadAbortException) {
                     // Normal Program Stop - Do Nothing  
                 } catch (Exception e) {
-                    Trace.WriteLine("Folder Set/Get Access Control Error for " + Folder.FullName + "\r\n" + e.Message);
+                    error = "Folder Set/Get Access Control Error for " + Folder.FullName + "\r\n" + e.Message;
+                    Trace.WriteLine(error);
                 }
             } else {
                 // For a missing folder the list and Rules are cleared, so the later Add and Remove

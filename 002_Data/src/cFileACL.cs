@@ -47,8 +47,10 @@ namespace Data
             }
             catch (Exception ex)
             {
-                // A null Rules makes Change and Remove throw until a later Refresh succeeds.
+                // A failed write goes to the caller. After a failed read, a null Rules makes Change
+                // and Remove throw until a later Refresh succeeds.
                 Trace.WriteLine("cFileACL() Error for " + File.FullName + ":  " + ex.Message);
+                if (setAccess) throw;
                 Rules = null;
             }
         }

@@ -47,8 +47,6 @@ namespace Data
 
                 try
                 {
-                    Clear();
-
                     // Paths over 247 characters are reached by mapping the parent path to a drive
                     // letter and appending the folder name.
                     if (FolderInfo.FullName.Length > 247)
@@ -72,6 +70,7 @@ namespace Data
                     // Re-reading after the write picks up the entries Windows actually stored,
                     // including inherited ones.
                     Rules = Directory.GetAccessControl(folder);
+                    Clear();
 
                     if (Rules != null)
                     {
@@ -105,7 +104,10 @@ namespace Data
                 catch (Exception ex)
                 {
                     Trace.WriteLine("cFileACL() Error for " + FolderInfo.FullName + ":  " + ex.Message);
-                    // A null Rules makes Add and AddRange no-ops until a later Refresh succeeds.
+                    // A failed write goes to the caller, with the list and Rules as they were. After
+                    // a failed read, a null Rules makes Add and AddRange no-ops until a later
+                    // Refresh succeeds.
+                    if (setAccess) throw;
                     Rules = null;
                     return;
                 }

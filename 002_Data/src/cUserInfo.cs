@@ -176,7 +176,7 @@ namespace Data {
                 Entry.CommitChanges();
                 pwdLastSet = null;
             } catch (Exception e) {
-                Error = "Error forcing password change on next logon for " + Entry.Name + ": " + e.Message;
+                Error = "Error forcing password change on next logon for " + name + ": " + e.Message;
             }
             return Error;
         }

@@ -20,7 +20,8 @@ namespace Data
     public static void Initialize(string product, string logFolder = "", bool daily = true)
     {
       FilePrefix = product + "_ChangeLog_";
-      LogFolder = logFolder;
+      // Without a folder the log goes to the data folder.
+      LogFolder = sCore.Empty(logFolder) ? sCore.DataDirectory : logFolder;
       Daily = daily;
       SetOutputFile();
     }
@@ -46,8 +47,8 @@ namespace Data
             // user, so this part starts with a comma.
             Write("," + objectClass);
             var idProp = typeof(T).GetProperty(idPropertyName);
-            // The id is always read from the before object.
-            Write(idProp == null ? "," : "," + idProp.GetValue(before, null).ToString().ParseField());
+            // The id is always read from the before object; a null id is written empty.
+            Write(idProp == null ? "," : "," + Convert.ToString(idProp.GetValue(before, null)).ParseField());
             Write("," + p.Name + "," + valB.ParseField() + "," + valA.ParseField());
             WriteLine();
           }
@@ -60,12 +61,12 @@ namespace Data
     }
     /// <summary>
     /// CSV escaping doubles every quote and wraps the field in quotes only when it contains a
-    /// comma. Example: a,"b" becomes "a,""b""".
+    /// comma, a quote or a line break. Example: a,"b" becomes "a,""b""".
     /// </summary>
     private static string ParseField(this string input)
     {
       string output = input.Replace("\"", "\"\"");
-      if (input.Contains(','))
+      if (input.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
         output = "\"" + output + "\"";
       return output;
     }
@@ -118,6 +119,8 @@ namespace Data
         string FullName = LogFolder + "\\" + FilePrefix + (Daily ? _dateTime.ToString("yyyyMMdd") : "") + ".csv";
         // An existing file is appended to, and the header is written only into a new file.
         var isNew = File.Exists(FullName);
+        // The file of the previous day, or of an earlier Initialize, is closed first.
+        if (Writer != null) Writer.Dispose();
         Writer = new StreamWriter(FullName, isNew);
         if (!isNew)
         {

@@ -46,12 +46,15 @@ namespace Data
     }
     public static string DecompressFile(string fullName, string targetFolder = null)
     {
-      var extractor = new SevenZip.SevenZipExtractor(fullName);
-      // Without a target folder, output goes to the folder sFS.GetPath returns for the archive.
-      string outFolder = targetFolder ?? sFS.GetPath(fullName);
-      // Only the entry at index 0 is extracted.
-      extractor.ExtractFiles(outFolder, 0);
-      return outFolder;
+      // The extractor is disposed after use, which closes the archive.
+      using (var extractor = new SevenZip.SevenZipExtractor(fullName))
+      {
+        // Without a target folder, output goes to the folder sFS.GetPath returns for the archive.
+        string outFolder = targetFolder ?? sFS.GetPath(fullName);
+        // Only the entry at index 0 is extracted.
+        extractor.ExtractFiles(outFolder, 0);
+        return outFolder;
+      }
     }
   }
 }

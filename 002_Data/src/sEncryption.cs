@@ -15,7 +15,8 @@ public static class sEncryption
 
     #region Digests
     /// <summary>
-    /// Returns an SHA-256 hash of a string for password digests
+    /// Returns an SHA-256 hash of a string. It is fast and unsalted, so password digests take
+    /// SaltedHash instead.
     /// </summary>
 	public static byte[] Hash(this string text)
 	{
@@ -29,17 +30,27 @@ public static class sEncryption
         return hashBytes;
 	} 
 
+    /// <summary>
+    /// Returns a password digest: a new random 16-byte salt followed by 32 bytes of PBKDF2
+    /// (SHA-256, 100000 rounds) of the text with that salt. SaltedHash(text, salt) with the first
+    /// 16 bytes of a stored digest gives that digest again for the same text.
+    /// </summary>
 	public static byte[] SaltedHash(this string text)
 	{
-		var bytes = Encoding.Unicode.GetBytes(text).ToList();
-        bytes.AddRange(RIJNDAEL_IV);
-		SHA256CryptoServiceProvider ShaHasher = new SHA256CryptoServiceProvider();
-		byte[] hashBytes;
-		using (MemoryStream memoryStream = new MemoryStream(bytes.ToArray()))
+		byte[] salt = new byte[16];
+		using (RandomNumberGenerator random = RandomNumberGenerator.Create())
         {
-            hashBytes = ShaHasher.ComputeHash(memoryStream);
+            random.GetBytes(salt);
         }
-        return hashBytes;
+        return SaltedHash(text, salt);
+	}
+
+	public static byte[] SaltedHash(this string text, byte[] salt)
+	{
+		using (Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(text, salt, 100000, HashAlgorithmName.SHA256))
+        {
+            return salt.Concat(deriveBytes.GetBytes(32)).ToArray();
+        }
 	}
     #endregion
 

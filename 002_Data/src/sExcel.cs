@@ -470,9 +470,11 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                 else
                     {
                     // An existing user is found by CN directly under the row's OU container, so
-                    // the Name cell must equal the CN.
+                    // the Name cell must equal the CN. Without an OU column the user is found by
+                    // name anywhere in the directory.
                     string sPath = "CN=" + name + "," + ldap;
                     user = new cUserInfo(ServerName, sPath);
+                    if (OU == 0) user.Populate(name);
 
                     // If Existing User Info was not found continue and log error message
                     if (user.Entry == null)
@@ -523,7 +525,7 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                             catch(Exception ex)
                                 {
                                 (objWorkSheet.Cells[i, k] as Range).Style = ErrorStyle1;
-                                objWorkSheet.Cells[i, (ColCount+1)] = PropName + " has invalid value type:  " + ex.Message;
+                                objWorkSheet.Cells[i, Messages] = PropName + " has invalid value type:  " + ex.Message;
                                 Errors = true;
                                 }
                             }
@@ -542,9 +544,9 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                         }
 
                     user.homeDirectory = val.ToLower();
-                    // Only the first two characters of the trimmed drive are kept, in upper case;
-                    // for example " h:\" becomes "H:".
-                    user.homeDrive = user.homeDrive.Trim().Substring(0,2).ToUpper();
+                    // Only the first two characters of the trimmed drive are kept, in upper case,
+                    // and a lone letter gets its colon; for example " h:\" and "h" become "H:".
+                    user.homeDrive = (user.homeDrive.Trim() + ":").Substring(0,2).ToUpper();
                     }
 
                 if (!sCore.Empty(user.profilePath))
@@ -631,9 +633,10 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                     {
                     // The contact path is built from the raw OU text rather than from
                     // CreateDNforOU, so for updates the OU cell must already be in RDN form, such
-                    // as "OU=Sales".
+                    // as "OU=Sales". Without an OU column the contact is found by name.
                     string sPath = "CN=" + name + "," + ou + "," + cDN.GetDCFromDNS(ServerName);
                     user = new cContactInfo(ServerName, sPath);
+                    if (OU == 0) user.Populate(name);
 
                     Error = user.Entry == null ? sPath + " not found" : ""; 
                     }
@@ -949,7 +952,11 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
                             {
                             result = sLDAP.AddGroupMember(ServerName, group.distinguishedName, memberUser.distinguishedName);
                             if (!sCore.Empty(result))
-                                objWorkSheet.Cells[i, ColCount+1] = "Cannot Add Member";
+                                {
+                                range.Style = ErrorStyle1;
+                                Errors = true;
+                                objWorkSheet.Cells[i, Messages] = "Cannot Add Member";
+                                }
                             else
                                 objWorkSheet.Cells[i, Messages] = memberUser.name + " added";
                             }
@@ -1106,13 +1113,13 @@ public static void ExportToPDF(DataGridView objDataGridView)
             sb.Append("<table>");
             sb.Append("<tr>");
             for (int i = 0; i < objDataGridView.Columns.Count; i++)
-                sb.Append("<th style=\"font-size:8px;\">" + objDataGridView.Columns[i].HeaderText + "</th>");
+                sb.Append("<th style=\"font-size:8px;\">" + System.Net.WebUtility.HtmlEncode(objDataGridView.Columns[i].HeaderText) + "</th>");
             sb.Append("</tr>");
             for (int i = 0; i < objDataGridView.Rows.Count; i++)
                 {
                 sb.Append("<tr style=\"font-size:6px;\">");
                 for (int j = 0; j < objDataGridView.Columns.Count; j++)
-                    sb.Append(String.Format("<td>{0}</td>", objDataGridView.Rows[i].Cells[j].Value));
+                    sb.Append(String.Format("<td>{0}</td>", System.Net.WebUtility.HtmlEncode(Convert.ToString(objDataGridView.Rows[i].Cells[j].Value))));
                 sb.Append("</tr>");
                 }
             sb.Append("<td>Total:</td></tr>");

@@ -203,10 +203,9 @@ namespace Data
 
         public static cVolumeInfo GetVolumeByUNCName(string serverName, string uncName)
         {
-            // The UNC name is lowercased and each backslash is doubled before it goes into the
-            // filter. For example, \\srv\share becomes \\\\srv\\share. No other escaping is
-            // applied.
-            var name = uncName.ToLower().Replace(@"\", @"\\");
+            // The UNC name is lowercased and its filter metacharacters escaped before it goes into
+            // the filter. For example, \\srv\share becomes \5c\5csrv\5cshare.
+            var name = EscapeFilterValue(uncName.ToLower());
             var result = SearchLDAP(serverName, string.Format("(&(uNCName={0})(objectClass=volume))", name), null).FirstOrDefault();
             if (result == null) return null;
                      
@@ -342,6 +341,8 @@ namespace Data
             {
                 var entry = GetDirectoryEntry(serverName, ou.DistinguishedName);
                 var results = LDAPSearcher(entry, "(&(objectCategory=Person)(objectClass=user))", properties, QueryLimit);
+                // A unit that is gone or cannot be read has no searcher, and is passed over.
+                if (results == null) continue;
                 foreach (SearchResult result in results)
                     users.Add(new cUserInfo(serverName, result));
             }

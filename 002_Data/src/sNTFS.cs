@@ -85,7 +85,7 @@ namespace Data
                     // With consolidate, matched bits are taken out of rights, so flags inside an
                     // already listed composite are not listed again.
                     if (consolidate) rights -= values[i];
-                    leftovers -= values[i];
+                    leftovers &= ~values[i];
                 }
             }
 
@@ -191,11 +191,12 @@ namespace Data
                     int AceType = Convert.ToInt32(UserDomain["AceType"].ToString());
                     int rights = Convert.ToInt32(UserDomain["AccessMask"].ToString());
                     int inheritance = Convert.ToInt32(UserDomain["AceFlags"].ToString());
-                    // AceFlags bits 1 and 2 are object and container inherit, matching
-                    // InheritanceFlags. Bits 4 and 8 (no-propagate, inherit-only) are shifted down
-                    // to PropagationFlags 1 and 2. For example, 11 gives inheritance 3 and pf 2.
+                    // AceFlags bits 1 and 2 are object and container inherit, which InheritanceFlags
+                    // holds the other way round (ObjectInherit 2, ContainerInherit 1). Bits 4 and 8
+                    // (no-propagate, inherit-only) are shifted down to PropagationFlags 1 and 2. For
+                    // example, 11 gives inheritance 3 and pf 2.
                     int pf = ((inheritance / 4) & 3);
-                    inheritance = inheritance & 3;
+                    inheritance = ((inheritance & 1) << 1) | ((inheritance & 2) >> 1);
 
                     // AceType 0 and 1 map directly to Allow and Deny.
                     FileSystemAccessRule accessRule = new FileSystemAccessRule( Trustee["Name"].ToString(),
@@ -243,8 +244,11 @@ namespace Data
                 inputArgs["MaximumAllowed"] = null;
                 inputArgs["Password"] = null;
                 inputArgs["AccessMask"] = null;
-                manClass.InvokeMethod("Create", inputArgs, null);
-                return "";
+                // Create reports a failure, such as a name already shared (22) or access denied (2),
+                // in its ReturnValue.
+                var outParams = manClass.InvokeMethod("Create", inputArgs, null);
+                var returnValue = Convert.ToInt32(outParams["ReturnValue"]);
+                return returnValue == 0 ? "" : "Cannot Create Share:  Win32_Share.Create returned " + returnValue;
             }
             catch(Exception ex)
             {

@@ -66,9 +66,10 @@ namespace Data
         /// granted the access. Groups whose DN starts with CN=Domain Users or CN=Users stay as a
         /// single row. Some entries vanish from the result: a group with no known members, and
         /// members that are not found or are neither user nor group, produce no row. Stops early on
-        /// tFolders.CancelSave and returns what it has so far.
+        /// tFolders.CancelSave and returns what it has so far. outerGroups holds the DNs of the groups
+        /// already being expanded further out, so groups nested in each other are not expanded again.
         /// </summary>
-        private static IQueryable<vACE> UserOnlyRights(Domain domain, IQueryable<vACE> ACL, bool recurse)
+        private static IQueryable<vACE> UserOnlyRights(Domain domain, IQueryable<vACE> ACL, bool recurse, List<string> outerGroups = null)
         {
             List<vACE> list = new List<vACE>();
             foreach (var ace in ACL)
@@ -116,9 +117,10 @@ namespace Data
                                     newRow.WindowsId = user.WindowsId;
 
                                     // With recurse, each nested group is expanded in turn, so
-                                    // Group ends up naming the nearest enclosing group.
-                                    if (recurse)
-                                        list.AddRange(UserOnlyRights(domain, new List<vACE> { newRow }.AsQueryable(), true));
+                                    // Group ends up naming the nearest enclosing group. A group
+                                    // that encloses this one stays a single row.
+                                    if (recurse && (outerGroups == null || !outerGroups.Contains(user.DistinguishedName)))
+                                        list.AddRange(UserOnlyRights(domain, new List<vACE> { newRow }.AsQueryable(), true, (outerGroups ?? new List<string>()).Concat(new[] { ace.DistinguishedName }).ToList()));
                                     else
                                         list.Add(newRow);
                                 }
@@ -211,21 +213,19 @@ namespace Data
             Trace.WriteLine("Folder Permissions for " + (topFolder == null ? " ALL " : topFolder.FullName) + " is starting...");
             CancelSave = false;
 
-            cACL acl = null;
             var folders = tFolders.SelectFolders(profile, topFolder, subFolders);
             Parallel.ForEach(folders, (folder) =>
             {
                 if (!CancelSave && folder != null)
                 {
-                    cACL read = acl;
-                    if (read == null || !folder.FullName.ToLower().Contains("\\temp\\"))
-                        acl = read = new cACL(folder.FullName);
+                    // Each folder's own ACL is read, whatever its path holds.
+                    cACL acl = new cACL(folder.FullName);
 
                     // Parallel workers share the dictionary, so the insert must hold the lock.
                     lock (FolderACLs)
-                        FolderACLs.Insert(folder.FullName, read);
+                        FolderACLs.Insert(folder.FullName, acl);
 
-                    folder.IsInherited = read.IsInherited();
+                    folder.IsInherited = acl.IsInherited();
                     folder.UpdatedACL = DateTime.Now;
                 }
             });
@@ -233,7 +233,9 @@ namespace Data
         }
         public static void Export(Domain domain)
         {
-            lock (LockACLs)
+            // The same lock as SaveACLs' inserts, so no worker changes the dictionary while it is
+            // written.
+            lock (FolderACLs)
             {
                 // Nothing is written when no ACLs are loaded, which leaves any earlier file in
                 // place.

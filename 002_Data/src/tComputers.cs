@@ -23,7 +23,8 @@ namespace Data {
             if (computer == null) {
                 computer = new Data.Computer();
                 computer.DistinguishedName = dn;
-                Data.sCore.Insert<string, Data.Computer>(Data.tComputers.Computers, dn, computer);
+                lock (Data.tComputers.LockComputers)
+                    Data.sCore.Insert<string, Data.Computer>(Data.tComputers.Computers, dn, computer);
             }
             
             return computer;
@@ -95,9 +96,10 @@ namespace Data {
         /// returns true.
         /// </summary>
         public static bool DeleteComputer(string serverName, Data.Domain domain, string dn) {
-            System.DirectoryServices.DirectoryEntry directoryEntry = Data.sLDAP.GetDirectoryEntry(serverName, dn);
-            if (directoryEntry != null) {
-                directoryEntry.DeleteTree();
+            using (System.DirectoryServices.DirectoryEntry directoryEntry = Data.sLDAP.GetDirectoryEntry(serverName, dn)) {
+                if (directoryEntry != null) {
+                    directoryEntry.DeleteTree();
+                }
             }
             
             // GetRow adds an entry for an unknown name, which the Remove right after takes out

@@ -54,6 +54,9 @@ namespace Data
                     sModel.DefaultPassword = "123.Wxyz".Encrypt();
                     sModel.Id = Interlocked.Increment(ref LastId);
                     sModel.Name = domainInfo.name;
+                    // A new domain starts on the plain LDAP port; a refresh keeps what was set.
+                    sModel.Port = 389;
+                    sModel.UseSSL = false;
                     sCore.Insert(Domains, sModel.Id, sModel);
                     sCore.Insert(DomainsByName, sModel.Name.ToUpper(), sModel);
                 }
@@ -70,9 +73,6 @@ namespace Data
             sModel.ObjectGuid = domainInfo.objectGuid;
             sModel.ObjectSid = domainInfo.objectSid;
             sModel.Updated = domainInfo.whenChanged.ToLocalTime();
-
-            sModel.Port = 389;
-            sModel.UseSSL = false;
 
             return sModel;
         }

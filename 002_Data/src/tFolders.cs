@@ -12,7 +12,7 @@ namespace Data
 {
     /// <summary>
     /// Folder index built by scanning shares. Folders, FoldersByPath and FoldersByShare are guarded
-    /// by LockFolders, and SubFolders is locked on itself.
+    /// by LockFolders, and SubFolders and FolderInfo are each locked on themselves.
     /// </summary>
     public static class tFolders
     {
@@ -51,7 +51,7 @@ namespace Data
         }
         public static DirectoryInfo GetFolderInfo(string fullName)
         {
-            lock (LockFolders)
+            lock (FolderInfo)
             {
                 var row = default(DirectoryInfo);
                 FolderInfo.TryGetValue(fullName, out row);
@@ -273,10 +273,12 @@ namespace Data
             {
                 foldersToUpdate = info.GetDirectories();
                 // Nothing is recorded for a folder with no children, so GetSubfolders returns null
-                // for it.
-                if (foldersToUpdate.Count() > 0)
-                    lock (SubFolders)
+                // for it; a list from an earlier scan is dropped.
+                lock (SubFolders)
+                    if (foldersToUpdate.Count() > 0)
                         SubFolders.Insert(parent.Id, foldersToUpdate.Select(x => x.FullName).ToList());
+                    else
+                        SubFolders.Remove(parent.Id);
             }
             catch (Exception ex)
             {
@@ -345,7 +347,8 @@ namespace Data
                 if (SubFolders.Count == 0)
                     return;
                 file = sCore.DataDirectory + "\\" + domain.Name + ".subfolders.xml";
-                sCore.WriteXML(SubFolders.ToKeyValueList(), file);
+                lock (SubFolders)
+                    sCore.WriteXML(SubFolders.ToKeyValueList(), file);
             }
         }
         public static bool Import(Domain domain)
@@ -353,6 +356,8 @@ namespace Data
             // If the folders file is missing, the folders already in memory stay as they were.
             var file = sCore.DataDirectory + "\\" + domain.Name + ".folders.xml";
             var info = new FileInfo(file);
+            // True when both files were there and loaded.
+            var imported = info.Exists;
             if (info.Exists)
             {
                 lock (LockFolders)
@@ -395,7 +400,7 @@ namespace Data
                         SubFolders.Insert(folder.Key, folder.Value);
                 }
             }
-            return false;
+            return imported && info.Exists;
         }
     }
 }

@@ -172,12 +172,19 @@ namespace Data
         public static OU Rename(Domain domain, string dn, string newDN)
         {
             OU u = Get(dn);
-            // Only the cached object is changed. A DN that is not cached gives null.
+            // Only the cached object is changed, and it is found under its new DN from then on.
+            // A DN that is not cached gives null.
             if (u == null) return null;
 
             u.Name = cDN.GetName(newDN);
-            u.OU1 = cDN.GetOU(dn, true);
+            u.OU1 = cDN.GetOU(newDN, false);
+            u.ShortName = cDN.GetOU(newDN, true);
             u.DistinguishedName = newDN;
+            lock (LockOUs)
+            {
+                OUs.Remove(dn);
+                sCore.Insert<string, OU>(OUs, newDN, u);
+            }
 
             return u;
         }

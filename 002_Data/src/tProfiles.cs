@@ -36,9 +36,7 @@ namespace Data {
                 // with loaded ones.
                 item.Id = System.Threading.Interlocked.Increment(ref Data.tProfiles.LastId);
                 item.Created = System.DateTime.UtcNow;
-                // new Guid() is Guid.Empty, so every profile gets the same sixteen zero bytes
-                // here.
-                item.Guid = new System.Guid().ToByteArray();
+                item.Guid = System.Guid.NewGuid().ToByteArray();
                 item.IsActive = false;
                 Data.tProfiles.Profiles.Add(item.Id, item);
             }
