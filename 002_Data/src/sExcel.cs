@@ -473,7 +473,7 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                     // the Name cell must equal the CN. Without an OU column the user is found by
                     // name anywhere in the directory.
                     string sPath = "CN=" + name + "," + ldap;
-                    user = new cUserInfo(ServerName, sPath);
+                    user = OU == 0 ? new cUserInfo(ServerName) : new cUserInfo(ServerName, sPath);
                     if (OU == 0) user.Populate(name);
 
                     // If Existing User Info was not found continue and log error message
@@ -635,7 +635,7 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                     // CreateDNforOU, so for updates the OU cell must already be in RDN form, such
                     // as "OU=Sales". Without an OU column the contact is found by name.
                     string sPath = "CN=" + name + "," + ou + "," + cDN.GetDCFromDNS(ServerName);
-                    user = new cContactInfo(ServerName, sPath);
+                    user = OU == 0 ? new cContactInfo(ServerName) : new cContactInfo(ServerName, sPath);
                     if (OU == 0) user.Populate(name);
 
                     Error = user.Entry == null ? sPath + " not found" : ""; 

@@ -14,7 +14,6 @@ namespace Data
     public static class tACLs
     {
         public static Dictionary<string, cACL> FolderACLs = new Dictionary<string, cACL>();
-        private static object LockACLs = false;
         public static bool CancelSave = false;
 
 
