@@ -14,7 +14,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void D7_TablesRoundTripThroughXml()
+    public void TablesRoundTripThroughXml()
     {
         var domain = TestDomain();
         tDomains.Domains.Clear(); tDomains.DomainsByName.Clear();
@@ -79,7 +79,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void D8_GridColumnLayoutIsRestored()
+    public void GridColumnLayoutIsRestored()
     {
         var grid = new DataGridView { Name = "CoreTestGrid" };
         grid.Columns.Add("A", "A"); grid.Columns.Add("B", "B"); grid.Columns.Add("C", "C");
@@ -104,7 +104,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void D9_EncryptionRoundTripsAndHashes()
+    public void EncryptionRoundTripsAndHashes()
     {
         Assert.Equal("123.Wxyz", "123.Wxyz".Encrypt().Decrypt());
         Assert.NotEqual("123.Wxyz", "123.Wxyz".Encrypt());
@@ -123,7 +123,7 @@ public class CoreTests
     class Person { public int Id { get; set; } public string Name { get; set; } public string Note { get; set; } }
 
     [Fact]
-    public void D10_ChangeLogWritesOneRowPerChangedProperty()
+    public void ChangeLogWritesOneRowPerChangedProperty()
     {
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -141,7 +141,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void D11_PathAndNameHelpers()
+    public void PathAndNameHelpers()
     {
         Assert.Equal("srv", @"\\srv\share".GetServerName());
         Assert.Equal("", @"\\srv".GetServerName());

@@ -56,7 +56,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     static KeyValuePair<string, object> P(string name, object value) { return new KeyValuePair<string, object>(name, value); }
 
     [Fact]
-    public void D1_ReadsTheDirectoryIntoTheTables()
+    public void ReadsTheDirectoryIntoTheTables()
     {
         var domain = fx.Domain;
         Assert.Equal("DC=example,DC=test", domain.DistinguishedName);
@@ -103,7 +103,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D2_WritesTheDirectory()
+    public void WritesTheDirectory()
     {
         var user = NewUser();
         user.title = "Clerk";
@@ -171,7 +171,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D3_AccountsAndRules()
+    public void AccountsAndRules()
     {
         var user = NewUser();
         Assert.Equal("", user.ChangePassword("Pa55-word-1", true, false));
@@ -213,7 +213,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D4_VolumeKeywords()
+    public void VolumeKeywords()
     {
         var keyword = NewName("k");
         var unc = @"\\srv\" + NewName("Share");
@@ -253,7 +253,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D5_ImportsUsersContactsAndGroups()
+    public void ImportsUsersContactsAndGroups()
     {
         var ou = cDN.GetOU("X=x," + fx.OU, true);
         var manager = NewUser();
@@ -301,7 +301,7 @@ public class DirectoryServerTests : IClassFixture<DirectoryServerFixture>
     }
 
     [Fact]
-    public void D16_AttributesOfAnEntry()
+    public void AttributesOfAnEntry()
     {
         var attributes = sLDAP.GetAttributes(S, NewUser().distinguishedName);
         Assert.Contains(attributes, a => a.Name == "sAMAccountName");

@@ -27,7 +27,7 @@ public class ExcelTests
 
 
     [Fact]
-    public void D6_ExportWritesWorkbook()
+    public void ExportWritesWorkbook()
     {
         string path = NewPath(".xlsx");
         var progress = new List<string>();

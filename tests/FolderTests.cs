@@ -53,7 +53,7 @@ public class FolderTests
     }
 
     [Fact]
-    public void N2_SaveProfileScansTheSharesFolders()
+    public void SaveProfileScansTheSharesFolders()
     {
         string root;
         var profile = Scan(out root);
@@ -72,7 +72,7 @@ public class FolderTests
     }
 
     [Fact]
-    public void D13_SaveACLsKeepsEachFoldersOwnACL()
+    public void SaveACLsKeepsEachFoldersOwnACL()
     {
         // Three folders below each folder, five levels down: 364 folders read in parallel.
         string name = "ft" + Guid.NewGuid().ToString("N").Substring(0, 8), root = "/tmp/" + name + "/Data";

@@ -69,7 +69,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N0_MainScreenShowsTheProfilesFoldersAndRows()
+    public void MainScreenShowsTheProfilesFoldersAndRows()
     {
         using (var ms = Start())
         {
@@ -89,7 +89,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N1_ProfilesEditAddsDeletesAndSaves()
+    public void ProfilesEditAddsDeletesAndSaves()
     {
         var domain = Seed(false);
         var drive = "/" + Environment.MachineName + "/C$/" + Name;
@@ -156,7 +156,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N2_SyncAfterProfilesEditSaves()
+    public void SyncAfterProfilesEditSaves()
     {
         using (var ms = Start(false))
         {
@@ -179,7 +179,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N3_CategoriesAreSetChangedAndCleared()
+    public void CategoriesAreSetChangedAndCleared()
     {
         using (var ms = Start())
         {
@@ -212,7 +212,7 @@ public class NtfsTests : IDisposable
     }
 
     [Fact]
-    public void N4_ACLEditNewEntry()
+    public void ACLEditNewEntry()
     {
         using (var ms = Start())
         {

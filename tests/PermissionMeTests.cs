@@ -49,7 +49,7 @@ public class PermissionMeTests
     }
 
     [Fact]
-    public void P1_ExportGroupsWritesEachExportToExcelAndCsv()
+    public void ExportGroupsWritesEachExportToExcelAndCsv()
     {
         string dir = Path.Combine(Path.GetTempPath(), "pm-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -90,7 +90,7 @@ public class PermissionMeTests
     }
 
     [Fact]
-    public void P2_EntitySelectReturnsTheCheckedWindowsId()
+    public void EntitySelectReturnsTheCheckedWindowsId()
     {
         Rows();
         var seed = new List<string> { "mroe" };

@@ -20,7 +20,7 @@ public class SharesTests
     }
 
     [Fact]
-    public void D12_CreateShareNeedsTheFolderOnTheServer()
+    public void CreateShareNeedsTheFolderOnTheServer()
     {
         Assert.Equal("Folder Path Not Found", sNTFS.CreateShare("tmp", "Missing", @"C:\Missing" + Guid.NewGuid().ToString("N")));
         string name = NewShare();
@@ -28,7 +28,7 @@ public class SharesTests
     }
 
     [Fact]
-    public void D12_SaveListsTheProfilesServersShares()
+    public void SaveListsTheProfilesServersShares()
     {
         string name = NewShare();
         tShares.InsertNamed(domain, 42, @"\\tmp\" + name);
@@ -38,7 +38,7 @@ public class SharesTests
     }
 
     [Fact]
-    public void D12_SetShareACLReplacesTheSharesRules()
+    public void SetShareACLReplacesTheSharesRules()
     {
         string name = NewShare();
         Assert.Equal("", sNTFS.SetShareACL("tmp", name, new List<FileSystemAccessRule> {
