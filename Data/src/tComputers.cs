@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
 using System.Linq;
 
 namespace Data {
@@ -6,7 +8,7 @@ namespace Data {
     /// Computer table keyed by distinguished name, rebuilt from LDAP by Save.
     /// </summary>
     public static class tComputers {
-        public static System.Collections.Generic.Dictionary<string, Data.Computer> Computers = new System.Collections.Generic.Dictionary<string, Data.Computer>();
+        public static Dictionary<string, Computer> Computers = new Dictionary<string, Computer>();
 
         /// <summary>
         /// A boxed bool used only as a lock object; it is a fresh box, so it is a distinct object.
@@ -16,55 +18,51 @@ namespace Data {
         /// <summary>
         /// Never returns null: an unknown name adds a new computer with only DistinguishedName set.
         /// </summary>
-        public static Data.Computer GetRow(string dn) {
-            Data.Computer computer = null;
-            Data.tComputers.Computers.TryGetValue(dn, out computer);
+        public static Computer GetRow(string dn) {
+            Computer computer = null;
+            Computers.TryGetValue(dn, out computer);
             
             if (computer == null) {
-                computer = new Data.Computer();
+                computer = new Computer();
                 computer.DistinguishedName = dn;
-                lock (Data.tComputers.LockComputers)
-                    Data.sCore.Insert<string, Data.Computer>(Data.tComputers.Computers, dn, computer);
+                lock (LockComputers)
+                    sCore.Insert(Computers, dn, computer);
             }
             
             return computer;
         }
 
-        public static System.Collections.Generic.List<Data.Computer> SelectRows() {
-            return Data.sCore.ToValueList<string, Data.Computer>(Data.tComputers.Computers).OrderBy(x => x.DistinguishedName).ToList();
+        public static List<Computer> SelectRows() {
+            return sCore.ToValueList(Computers).OrderBy(x => x.DistinguishedName).ToList();
         }
 
         /// <summary>
         /// Any exception, including from LDAP, is swallowed and reported as false; the table is
         /// cleared before the query, so a failure leaves it empty.
         /// </summary>
-        public static bool Save(string serverName, Data.Domain domain) {
-            bool result;
-            
+        public static bool Save(string serverName, Domain domain) {
             try {
-                lock (Data.tComputers.LockComputers) {
-                    Data.tComputers.Computers.Clear();
-                    System.Collections.Generic.List<Data.cComputerInfo> computers = Data.sLDAP.GetComputers(serverName, false);
+                lock (LockComputers) {
+                    Computers.Clear();
+                    List<cComputerInfo> computers = sLDAP.GetComputers(serverName, false);
                     // ToList forces the lazy Select so every InsertComputer call actually runs.
-                    computers.Select(x => Data.tComputers.InsertComputer(domain, x)).ToList<Data.Computer>();
+                    computers.Select(x => InsertComputer(domain, x)).ToList();
                 }
                 
-                result = true;
+                return true;
             } catch {
-                result = false;
+                return false;
             }
-            
-            return result;
         }
 
-        public static Data.Computer InsertComputer(Data.Domain domain, Data.cComputerInfo computerInfo) {
+        public static Computer InsertComputer(Domain domain, cComputerInfo computerInfo) {
             // GetRow already creates and adds the row, so the null branch below is never taken.
-            Data.Computer computer = Data.tComputers.GetRow(computerInfo.distinguishedName);
+            Computer computer = GetRow(computerInfo.distinguishedName);
             
             if (computer == null) {
-                lock (Data.tComputers.LockComputers) {
-                    computer = new Data.Computer();
-                    Data.sCore.Insert<string, Data.Computer>(Data.tComputers.Computers, computerInfo.distinguishedName, computer);
+                lock (LockComputers) {
+                    computer = new Computer();
+                    sCore.Insert(Computers, computerInfo.distinguishedName, computer);
                 }
             }
             
@@ -83,7 +81,7 @@ namespace Data {
             computer.ObjectGuid = computerInfo.objectGuid;
             computer.WindowsId = computerInfo.sAMAccountName;
             computer.Updated = computerInfo.whenChanged.ToLocalTime();
-            computer.LastLogon = Data.sCore.ToLocalTime(computerInfo.lastLogon, null);
+            computer.LastLogon = sCore.ToLocalTime(computerInfo.lastLogon, null);
             computer.IsActive = true;
             // IsActive is set for every computer read; IsEnabled mirrors the account disabled
             // flag.
@@ -95,8 +93,8 @@ namespace Data {
         /// Deletes the object and its subtree from the directory, then from the local table; always
         /// returns true.
         /// </summary>
-        public static bool DeleteComputer(string serverName, Data.Domain domain, string dn) {
-            using (System.DirectoryServices.DirectoryEntry directoryEntry = Data.sLDAP.GetDirectoryEntry(serverName, dn)) {
+        public static bool DeleteComputer(string serverName, Domain domain, string dn) {
+            using (DirectoryEntry directoryEntry = sLDAP.GetDirectoryEntry(serverName, dn)) {
                 if (directoryEntry != null) {
                     directoryEntry.DeleteTree();
                 }
@@ -104,11 +102,11 @@ namespace Data {
             
             // GetRow adds an entry for an unknown name, which the Remove right after takes out
             // again.
-            Data.Computer row = Data.tComputers.GetRow(dn);
+            Computer row = GetRow(dn);
             
             if (row != null) {
-                lock (Data.tComputers.LockComputers) {
-                    Data.tComputers.Computers.Remove(row.DistinguishedName);
+                lock (LockComputers) {
+                    Computers.Remove(row.DistinguishedName);
                 }
             }
             
@@ -116,13 +114,10 @@ namespace Data {
         }
 
 
-        public static System.Collections.Generic.List<Data.Computer> SelectByOU(Data.Domain domain) {
+        public static List<Computer> SelectByOU(Domain domain) {
             // Inner join on the short OU name: computers whose OU matches no entry in tOUs are
             // left out, and a computer matching several OU entries appears once per match.
-            return Data.tOUs.OUs.Join(Data.tComputers.Computers, o => o.Value.OU1, c => c.Value.OU, (o, c) => new {
-                o = o,
-                c = c
-            }).OrderBy(c => c.c.Value.Name).Select(c => c.c.Value).ToList();
+            return tOUs.OUs.Join(Computers, o => o.Value.OU1, c => c.Value.OU, (o, c) => new { o, c }).OrderBy(c => c.c.Value.Name).Select(c => c.c.Value).ToList();
         }
     }
 }
