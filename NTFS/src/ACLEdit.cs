@@ -190,14 +190,14 @@ namespace NTFS
             }
             
          AccessControlType type  = rbAllow.Checked ? AccessControlType.Allow : AccessControlType.Deny;
-         FileSystemRights  rule  = (FileSystemRights)Rights; 
+         FileSystemRights  rights = (FileSystemRights)Rights; 
 
          InheritanceFlags inherit = (chkFolderInherit.Checked ? InheritanceFlags.ContainerInherit : InheritanceFlags.None) 
                                   | (chkFileInherit.Checked   ? InheritanceFlags.ObjectInherit    : InheritanceFlags.None);
          
          // Leaving This Folder unticked sets InheritOnly, so the entry reaches children only.
-         PropagationFlags propagation = (chkThisFolder.Checked ? 0 : PropagationFlags.InheritOnly) |
-                                        (chkNoChild.Checked    ? PropagationFlags.NoPropagateInherit : 0);
+         PropagationFlags propagation = (chkThisFolder.Checked ? PropagationFlags.None : PropagationFlags.InheritOnly) |
+                                        (chkNoChild.Checked    ? PropagationFlags.NoPropagateInherit : PropagationFlags.None);
                                 
          
          // With no inheritance flags and This Folder unticked, the entry would apply to nothing.
@@ -207,7 +207,7 @@ namespace NTFS
             return false;
             }
             
-         FileSystemAccessRule newRule = new FileSystemAccessRule(txtPrincipal.Text.Trim(),rule,inherit,propagation,type);
+         FileSystemAccessRule newRule = new FileSystemAccessRule(txtPrincipal.Text.Trim(),rights,inherit,propagation,type);
          
          MessageBar.Text = "Updating Permissions Entry";
          
@@ -228,7 +228,7 @@ namespace NTFS
       
          try
             {
-            FileSystemAccessRule rule = (FileSystemAccessRule)obj;
+            FileSystemAccessRule newRule = (FileSystemAccessRule)obj;
 
             if (FileSystemType==eFileSystemType.File)
                {
@@ -237,7 +237,7 @@ namespace NTFS
                if (!IsNew)
                   FileACL.Remove(Rule);
                   
-               FileACL.Change(rule);
+               FileACL.Change(newRule);
                tFiles.SaveFilesACLs(0,Folder,eSubFolders.ThisFolder); 
                }  
             
@@ -247,12 +247,12 @@ namespace NTFS
                if (!IsNew)
                   FolderACL.Remove(Rule); 
                   
-               FolderACL.Change(rule);
+               FolderACL.Change(newRule);
                
                tFolders.SaveFolder(Folder); 
                }  
                
-            Rule = rule; //  Make this edit an update, not an add.
+            Rule = newRule; //  Make this edit an update, not an add.
             }
          
          catch (Exception x)

@@ -48,7 +48,7 @@ namespace NTFS
 		{
             Shares = tShares.Select(ProfileId);
 
-            Data.sCore.FillGrid(ProfilesGrid, Shares);
+            sCore.FillGrid(ProfilesGrid, Shares);
 			if (Shares.Count == 0)
 				MessageBar.Text = "Please add the Folders for display";
 		}
@@ -69,7 +69,7 @@ namespace NTFS
 			SaveScreen();
             // Only Save (and View Profile, which calls it) flags the profile change for the main
             // screen.
-            MainScreen.SyncTypes |= Data.eSyncType.Profiles;
+            MainScreen.SyncTypes |= eSyncType.Profiles;
             Close();
 		}
 
@@ -144,7 +144,7 @@ namespace NTFS
 			if (folderPath.EndsWith("\\"))
 				folderPath = folderPath.Substring(0, folderPath.Length - 1);
 
-			if (!Data.sCore.IsNetworkPath(folderPath) && !Data.sCore.IsLocalPath(folderPath))
+			if (!sCore.IsNetworkPath(folderPath) && !sCore.IsLocalPath(folderPath))
 			{
 				MessageBox.Show(@"The Path must start with \\[computername]\[share] or [Drive Letter]:", "Add Folder");
 				return null;
@@ -155,8 +155,8 @@ namespace NTFS
 			// A local path is rewritten as the machine's administrative share: on machine PC1,
 			// "C:\Data" becomes "\\PC1\C$\Data" and "C:" becomes "\\PC1\C$". Substring(2) drops
 			// the drive letter and colon.
-			if (Data.sCore.IsLocalPath(folderPath))
-				folderPath = @"\\" + System.Environment.MachineName + @"\" + folderPath.Substring(0, 1) + @"$" + folderPath.Substring(2);
+			if (sCore.IsLocalPath(folderPath))
+				folderPath = @"\\" + Environment.MachineName + @"\" + folderPath.Substring(0, 1) + @"$" + folderPath.Substring(2);
 
 			try
 			{
@@ -202,7 +202,7 @@ namespace NTFS
 				return;
 			}
 
-			tShares.Delete((ProfilesGrid.CurrentRow.DataBoundItem as Data.Share).Id);
+			tShares.Delete((ProfilesGrid.CurrentRow.DataBoundItem as Share).Id);
 			RefreshGrid();
 		}
 
@@ -213,9 +213,9 @@ namespace NTFS
 
 		#endregion
 
-		private void txtSearch_KeyPress(object sender, KeyPressEventArgs e)
+		private void txtShareName_KeyPress(object sender, KeyPressEventArgs e)
 		{
-            if (sCore.InList<char>(e.KeyChar, '\n', '\r'))
+            if (sCore.InList(e.KeyChar, '\n', '\r'))
             {
                 // This keeps Enter from reaching the text box, and Enter acts like Add Folder.
                 e.Handled = true;
@@ -470,7 +470,7 @@ namespace NTFS
 			this.txtShareName.Name = "txtShareName";
 			this.txtShareName.Size = new Size(541, 26);
 			this.txtShareName.TabIndex = 2;
-			this.txtShareName.KeyPress += new KeyPressEventHandler(this.txtSearch_KeyPress);
+			this.txtShareName.KeyPress += new KeyPressEventHandler(this.txtShareName_KeyPress);
 			// 
 			// btnAddShare
 			// 
