@@ -62,11 +62,11 @@ public static string Export<T>(List<T> list, string[] columns, string title)
         
         // Excel is started through its Application class, and the instance stays hidden. If Excel
         // is not installed this throws, and the error is reported by the catch below.
-        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
+        objApplication = new Microsoft.Office.Interop.Excel.Application();
         // With alerts off, SaveAs over an existing file does not wait on a prompt that nobody can
         // see in the hidden instance.
         objApplication.DisplayAlerts = false;
-        objWorkBook = (_Workbook)(objApplication.Workbooks.Add(Type.Missing));
+        objWorkBook = objApplication.Workbooks.Add(Type.Missing);
         objWorkSheet = (_Worksheet)objWorkBook.ActiveSheet;
         objWorkSheet.Name = title;
 
@@ -305,7 +305,7 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
 
     try
         {
-        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
+        objApplication = new Microsoft.Office.Interop.Excel.Application();
         objWorkBook = objApplication.Workbooks.Open(file, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, 
             Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
         objWorkSheet = (_Worksheet)(objWorkBook.Sheets[1]);
@@ -505,11 +505,11 @@ public static void ImportUsers(Domain domain, string ServerName, bool IsNew = fa
                                 {
                                 if (Prop.PropertyType == typeof(string))
                                     {
-                                    value = CellHandler(objWorkSheet, i, k) as String;
+                                    value = CellHandler(objWorkSheet, i, k);
                                     // Blank text cells are skipped so that they do not clear
                                     // values already on the account. Int and DateTime? properties
                                     // are always set, so a blank cell writes 0 or null.
-                                    if (!sCore.Empty(value)) Prop.SetValue(user, value as String);
+                                    if (!sCore.Empty(value)) Prop.SetValue(user, value);
                                     }
                                 else if (Prop.PropertyType == typeof(int))
                                     {
@@ -785,7 +785,7 @@ public static void ImportGroups(Domain domain, string ServerName, bool IsNew = f
 
     try
         {
-        objApplication = (_Application)new Microsoft.Office.Interop.Excel.Application();
+        objApplication = new Microsoft.Office.Interop.Excel.Application();
         objWorkBook = objApplication.Workbooks.Open(file, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, 
             Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
         objWorkSheet = (_Worksheet)(objWorkBook.Sheets[1]);
@@ -1032,11 +1032,9 @@ public static string ExportToCSV<T>(List<T> list, string[] header)
                 }
             outfile.WriteLine();
 
-            var i = 0;
             object val;
             foreach (T item in list)
                 {
-                i++;
                 isFirst = true;
                 foreach (string h in header)
                     {
@@ -1233,7 +1231,7 @@ public static string GetFile(bool open, string filter = "Excel Files (*.xls;*.xl
 
     if (open)
         {
-        System.Windows.Forms.OpenFileDialog dlg = new OpenFileDialog();
+        OpenFileDialog dlg = new OpenFileDialog();
         dlg.RestoreDirectory = true;
         dlg.Title = "Import";
         dlg.DefaultExt = defaultExt;
