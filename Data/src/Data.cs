@@ -196,7 +196,7 @@ namespace Data {
             } catch {
             }
         }
-        new public void AddRange(System.Collections.Generic.IEnumerable<FileSystemAccessRule> rules) {
+        new public void AddRange(IEnumerable<FileSystemAccessRule> rules) {
             foreach (var rule in rules)
                 Rules.AddAccessRule(rule);
             Refresh(true);
@@ -215,7 +215,7 @@ namespace Data {
         new public void Insert(int index, FileSystemAccessRule rule) {
             Add(rule);
         }
-        new public void InsertRange(int index, System.Collections.Generic.IEnumerable<FileSystemAccessRule> rules) {
+        new public void InsertRange(int index, IEnumerable<FileSystemAccessRule> rules) {
             AddRange(rules);
         }
 
@@ -260,8 +260,7 @@ namespace Data {
         public string GetFolderOwner() {
             try {
                 var security = Folder.GetAccessControl(AccessControlSections.Owner);
-                var account = security.GetOwner(typeof(NTAccount)).Value;
-                return account;
+                return security.GetOwner(typeof(NTAccount)).Value;
             } catch {
             }
             // Null means the owner could not be read, for example when access is denied.
@@ -273,10 +272,10 @@ namespace Data {
         /// </summary>
         public Dictionary<int, string> GetWindowsIds() {
             Dictionary<int, string> ids = new Dictionary<int, string>();
-            int num = 0;
+            int index = 0;
             foreach (var rule in this) {
-                ids.Add(num, rule.IdentityReference.Value);
-                num++;
+                ids.Add(index, rule.IdentityReference.Value);
+                index++;
             }
             return ids;
         }

@@ -58,17 +58,17 @@ namespace Data
             return c;
         }
 
-        public static void SaveColumns(this System.Windows.Forms.DataGridView grid)
+        public static void SaveColumns(this DataGridView grid)
         {
             foreach (var col in grid.Columns.Cast<DataGridViewColumn>())
             {
                 // DisplayIndex is saved, not Index, so the order the user sees is what gets
                 // restored.
-                var c = Insert(grid.Name, col.Name, col.Visible, col.Width, col.DisplayIndex);
+                Insert(grid.Name, col.Name, col.Visible, col.Width, col.DisplayIndex);
             }
         }
 
-        public static void SetColumns(this System.Windows.Forms.DataGridView grid)
+        public static void SetColumns(this DataGridView grid)
         {
             // Stored columns the grid no longer has are skipped.
             var cvs = tGridColumns.Select(grid.Name);
@@ -98,34 +98,34 @@ namespace Data
         public static void Export()
         {
             // With nothing recorded the existing file is left untouched.
-            if (Data.tGridColumns.GridColumns.Count == 0)
+            if (GridColumns.Count == 0)
             {
                 return;
             }
             var file = sCore.DataDirectory + @"\" + "gridcolumns1" + sCore.Product + ".xml";
-            sCore.WriteXML(Data.tGridColumns.GridColumns.ToValueList(), file);
+            sCore.WriteXML(GridColumns.ToValueList(), file);
         }
 
         public static void Import()
         {
-            lock (Data.tGridColumns.GridColumns)
+            lock (GridColumns)
             {
-                Data.tGridColumns.GridColumns.Clear();
+                GridColumns.Clear();
                 var fi = new System.IO.FileInfo(sCore.DataDirectory + @"\" + "gridcolumns1" + sCore.Product + ".xml");
                 if (fi.Exists)
                 {
                     // LastId is raised to the largest stored Id so new columns added after loading
                     // get Ids above every loaded one; with no file it keeps its earlier value.
-                    Data.tGridColumns.LastId = 0;
+                    LastId = 0;
                     var cs = sCore.ReadXML<List<GridColumn>>(fi.FullName);
                     foreach (var c in cs)
                     {
-                        Data.tGridColumns.LastId = Math.Max(Data.tGridColumns.LastId, c.Id);
+                        LastId = Math.Max(LastId, c.Id);
                         var cId = c.GridName + '\t' + c.ColumnName;
                         // When the file holds the same grid and column twice, only the first entry
                         // is kept.
-                        if (!Data.tGridColumns.GridColumns.ContainsKey(cId))
-                            Data.tGridColumns.GridColumns.Add(cId, c);
+                        if (!GridColumns.ContainsKey(cId))
+                            GridColumns.Add(cId, c);
                     }
                 }
             }

@@ -118,11 +118,11 @@ namespace Data
         // With daily files the name looks like Folder\Product_ChangeLog_yyyyMMdd.csv.
         string FullName = LogFolder + "\\" + FilePrefix + (Daily ? _dateTime.ToString("yyyyMMdd") : "") + ".csv";
         // An existing file is appended to, and the header is written only into a new file.
-        var isNew = File.Exists(FullName);
+        var exists = File.Exists(FullName);
         // The file of the previous day, or of an earlier Initialize, is closed first.
         if (Writer != null) Writer.Dispose();
-        Writer = new StreamWriter(FullName, isNew);
-        if (!isNew)
+        Writer = new StreamWriter(FullName, exists);
+        if (!exists)
         {
           Writer.WriteLine("DateTime,UserName,ObjectType,Id,Field,ValueBefore,ValueAfter");
         }

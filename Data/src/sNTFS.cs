@@ -47,9 +47,6 @@ namespace Data
             if (rights == 0) return "None";
 
             StringBuilder s = new StringBuilder();
-            eADRights a = 0;
-            eADRightsBasic a1 = 0;
-            eADRightsAdvanced a2 = 0;
 
             string[] names = null;
             int[] values = null;
@@ -60,16 +57,16 @@ namespace Data
                 case (int)eRightsOutputType.ADRights:
                     // The cast needs an int-based enum. GetEnumValues sorts by value, so the
                     // reverse loop tests larger, composite flags first.
-                    values = (int[])a.GetType().GetEnumValues();
-                    names = a.GetType().GetEnumNames();
+                    values = (int[])typeof(eADRights).GetEnumValues();
+                    names = typeof(eADRights).GetEnumNames();
                     break;
                 case (int)eRightsOutputType.Basic:
-                    values = (int[])a1.GetType().GetEnumValues();
-                    names = a1.GetType().GetEnumNames();
+                    values = (int[])typeof(eADRightsBasic).GetEnumValues();
+                    names = typeof(eADRightsBasic).GetEnumNames();
                     break;
                 case (int)eRightsOutputType.Advanced:
-                    values = (int[])a2.GetType().GetEnumValues();
-                    names = a2.GetType().GetEnumNames();
+                    values = (int[])typeof(eADRightsAdvanced).GetEnumValues();
+                    names = typeof(eADRightsAdvanced).GetEnumNames();
                     break;
             }
 
@@ -94,7 +91,7 @@ namespace Data
 
             if (t.EndsWith(",")) t = t.Substring(0, t.Length - 1);
 
-            return t.ToString();
+            return t;
         }
 
         public static string GetServerName(this string unc)
@@ -182,15 +179,15 @@ namespace Data
             foreach (ManagementObject mo in managementObjectCollection)
             {
                 ManagementBaseObject outParams = mo.InvokeMethod("GetSecurityDescriptor", null, null);
-                ManagementBaseObject ACL = (ManagementBaseObject)(outParams["Descriptor"]);
-                ManagementBaseObject[] DACLs = (ManagementBaseObject[])(ACL["DACL"]);
-                foreach (ManagementBaseObject UserDomain in DACLs)
+                ManagementBaseObject descriptor = (ManagementBaseObject)(outParams["Descriptor"]);
+                ManagementBaseObject[] DACLs = (ManagementBaseObject[])(descriptor["DACL"]);
+                foreach (ManagementBaseObject ace in DACLs)
                 {
-                    ManagementBaseObject Trustee = (ManagementBaseObject)(UserDomain["Trustee"]);
+                    ManagementBaseObject Trustee = (ManagementBaseObject)(ace["Trustee"]);
 
-                    int AceType = Convert.ToInt32(UserDomain["AceType"].ToString());
-                    int rights = Convert.ToInt32(UserDomain["AccessMask"].ToString());
-                    int inheritance = Convert.ToInt32(UserDomain["AceFlags"].ToString());
+                    int AceType = Convert.ToInt32(ace["AceType"].ToString());
+                    int rights = Convert.ToInt32(ace["AccessMask"].ToString());
+                    int inheritance = Convert.ToInt32(ace["AceFlags"].ToString());
                     // AceFlags bits 1 and 2 are object and container inherit, which InheritanceFlags
                     // holds the other way round (ObjectInherit 2, ContainerInherit 1). Bits 4 and 8
                     // (no-propagate, inherit-only) are shifted down to PropagationFlags 1 and 2. For
@@ -260,7 +257,7 @@ namespace Data
         public static string SetShareACL(string serverName, string shareName, List<FileSystemAccessRule> rules)
         {
             ManagementObject sd = new ManagementClass(new ManagementPath("Win32_SecurityDescriptor"), null);
-            sd["ControlFlags"] = 4; // SE_DACL_PRESENT
+            sd["ControlFlags"] = (int)ControlFlags.DiscretionaryAclPresent;
             List<ManagementObject> aces = new List<ManagementObject>();
 
             foreach (FileSystemAccessRule s in rules)
@@ -279,7 +276,7 @@ namespace Data
 
                 // Create an ace for the Win32 Security Descriptor that allows the account full control.
                 ManagementObject ace = new ManagementClass(new ManagementPath("Win32_Ace"), null);
-                ace["AccessMask"] = 2032127;
+                ace["AccessMask"] = (int)FileSystemRights.FullControl;
                 ace["AceFlags"] = AceFlags.ObjectInherit | AceFlags.ContainerInherit;
                 ace["AceType"] = AceType.AccessAllowed;
                 ace["Trustee"] = trustee;
@@ -361,7 +358,7 @@ namespace Data
             // Counts file lengths in this folder, then recurses into subfolders. An unreadable
             // folder throws.
             long total =    folder.EnumerateFiles()
-                            .Aggregate(0L, (long x, FileInfo y) => x = x + y.Length);
+                            .Aggregate(0L, (x, y) => x + y.Length);
             
             folder.EnumerateDirectories()
                 .AsParallel().ForAll(x => Interlocked.Add(ref total, x.Size()));
@@ -423,9 +420,9 @@ namespace Data
                         a += l.Count();
 
                         cACL c = new cACL(d);
-                        foreach (FileSystemAccessRule acl in l)
+                        foreach (FileSystemAccessRule rule in l)
                         {
-                            c.Remove(acl);
+                            c.Remove(rule);
                         }
                     }
 
@@ -436,10 +433,10 @@ namespace Data
                             List<FileSystemAccessRule> l = new cFileACL(fil).Where(x => !x.IsInherited).ToList();
                             b += l.Count();
 
-                            foreach (FileSystemAccessRule acl in l)
+                            foreach (FileSystemAccessRule rule in l)
                             {
                                 cFileACL c = new cFileACL(fil);
-                                c.Remove(acl);
+                                c.Remove(rule);
                             }
                         }
                     }

@@ -47,7 +47,7 @@ namespace Data
         /// </summary>
         public static IQueryable<vACE> SelectDisplay(List<vACLUser> aclUser, Domain domain, eViewType displayType)
         {
-            var ACL = aclUser.Select((x,y)=> new vACE(x.Rule, x.Folder, domain, y, "")).AsQueryable();
+            var ACL = aclUser.Select((x,index)=> new vACE(x.Rule, x.Folder, domain, index, "")).AsQueryable();
             if (displayType == eViewType.User)
                 return ACL;
             if (displayType == eViewType.BreakOut_Groups)
@@ -148,8 +148,8 @@ namespace Data
 
             int rights = 0;
             int deny = 0;
-            int dinherited = 0;
-            int ainherited = 0;
+            int inheritedAllow = 0;
+            int inheritedDeny = 0;
             bool isInherited = true;
             string windowsId = null;
             string path = null;
@@ -169,12 +169,12 @@ namespace Data
                         // type-1 bits cancel everything. Example: inherited type-0 0x1F, inherited
                         // type-1 0x06, explicit type-0 0x02 and explicit type-1 0x01 give ((0x1F &
                         // ~0x06) | 0x02) & ~0x01 = 0x1A.
-                        row.Rights = (((dinherited & (~ainherited)) | rights) & (~deny));
+                        row.Rights = (((inheritedAllow & (~inheritedDeny)) | rights) & (~deny));
                         row.ACType = 0;
                         row.IsInherited = isInherited;
                         consolidated.Add(row);
                     }
-                    ainherited = dinherited = deny = rights = 0;
+                    inheritedDeny = inheritedAllow = deny = rights = 0;
                     windowsId = ace.WindowsId;
                     path = ace.Path;
                     isInherited = true;
@@ -186,18 +186,18 @@ namespace Data
                 if (ace.ACType == 0 && !ace.IsInherited)
                     rights = ace.Rights | rights;
                 else if (ace.ACType == 0 && ace.IsInherited)
-                    dinherited = ace.Rights | dinherited;
+                    inheritedAllow = ace.Rights | inheritedAllow;
                 else if (ace.ACType == 1 && !ace.IsInherited)
                     deny = ace.Rights | deny;
                 else if (ace.ACType == 1 && ace.IsInherited)
-                    ainherited = ace.Rights | ainherited;
+                    inheritedDeny = ace.Rights | inheritedDeny;
                 // The merged row counts as inherited only when every entry in its run was
                 // inherited.
                 isInherited = isInherited && ace.IsInherited;
             }
 
             // Flushes the last run, which the loop never closes.
-            row.Rights = (((dinherited & (~ainherited)) | rights) & (~deny));
+            row.Rights = (((inheritedAllow & (~inheritedDeny)) | rights) & (~deny));
             row.ACType = 0;
             row.IsInherited = isInherited;
             consolidated.Add(row);

@@ -15,7 +15,7 @@ namespace Data
         {
             lock (Approvers)
             {
-                var row = default(Approver);
+                Approver row;
                 Approvers.TryGetValue(fullName, out row);
                 return row;
             }

@@ -35,7 +35,7 @@ namespace Data
         {
             lock (LockFolders)
             {
-                var row = default(Folder);
+                Folder row;
                 FoldersByPath.TryGetValue(fullName, out row);
                 return row;
             }
@@ -44,7 +44,7 @@ namespace Data
         {
             lock (LockFolders)
             {
-                var row = default(Folder);
+                Folder row;
                 Folders.TryGetValue(id, out row);
                 return row;
             }
@@ -53,18 +53,18 @@ namespace Data
         {
             lock (FolderInfo)
             {
-                var row = default(DirectoryInfo);
-                FolderInfo.TryGetValue(fullName, out row);
-                return row;
+                DirectoryInfo info;
+                FolderInfo.TryGetValue(fullName, out info);
+                return info;
             }
         }
         public static List<string> GetSubfolders(int id)
         {
             lock (SubFolders)
             {
-                var row = default(List<string>);
-                SubFolders.TryGetValue(id, out row);
-                return row;
+                List<string> paths;
+                SubFolders.TryGetValue(id, out paths);
+                return paths;
             }
         }
         /// <summary>
@@ -76,7 +76,7 @@ namespace Data
         {
             lock (LockFolders)
             {
-                var row = default(Folder);
+                Folder row;
                 FoldersByShare.TryGetValue(share.Id, out row);
                 if (row == null)
                     return SaveShare(share, false);
@@ -96,7 +96,7 @@ namespace Data
             if (!folder.Exists)
                 return null;
 
-            var row = default(Folder);
+            Folder row;
             lock (LockFolders)
             {
                 if (!FoldersByPath.TryGetValue(folder.FullName, out row))
@@ -104,7 +104,7 @@ namespace Data
                     row = new Folder();
                     row.Approver = "";
                     row.Id = Interlocked.Increment(ref LastId);
-                    row.Size = default(long?);
+                    row.Size = null;
                     FoldersByPath.Add(folder.FullName, row);
                     Folders.Add(row.Id, row);
                 }
@@ -149,9 +149,9 @@ namespace Data
             var folders = new List<Folder>();
             foreach (var share in shares)
             {
-                var share2 = GetShare(share);
-                if (share2 != null)
-                    folders.Add(share2);
+                var shareFolder = GetShare(share);
+                if (shareFolder != null)
+                    folders.Add(shareFolder);
             }
             return folders.OrderBy(x => x.Name).ToList();
         }
@@ -186,12 +186,12 @@ namespace Data
         public static List<Folder> SelectSubFolders(Folder folder, bool recurse)
         {
             var list = new List<Folder>();
-            var autoload = GetSubfolders(folder.Id);
-            if (autoload == null)
+            var childPaths = GetSubfolders(folder.Id);
+            if (childPaths == null)
                 return list;
 
             var count = 0;
-            foreach (var f in autoload)
+            foreach (var f in childPaths)
             {
                 try
                 {

@@ -45,8 +45,8 @@ namespace Data
             if (!info.Exists)
                 return;
             Forms.Clear();
-            foreach (var form in sCore.ReadXML<List<cKeyValue<string, Rectangle>>>(info.FullName))
-                Forms.Insert(form.Key, form.Value);
+            foreach (var entry in sCore.ReadXML<List<cKeyValue<string, Rectangle>>>(info.FullName))
+                Forms.Insert(entry.Key, entry.Value);
         }
     }
 }
