@@ -117,20 +117,20 @@ namespace Data
             return Save(false);
         }
 
-        public string AddGroupMember(string m)
+        public string AddGroupMember(string memberDN)
         {
-            return AddGroupMembers(new string[] { m });
+            return AddGroupMembers(new string[] { memberDN });
         }
 
         public string AddGroupMembers(string[] members)
         {
             // Each member is committed on its own. The first failure returns at once, so earlier
             // members stay committed and Populate is skipped.
-            foreach (string m in members)
+            foreach (string memberDN in members)
             {
                 try
                 {
-                    Entry.Properties["member"].Add(m);
+                    Entry.Properties["member"].Add(memberDN);
                     Entry.CommitChanges();
                 }
                 catch (Exception e)
@@ -143,19 +143,19 @@ namespace Data
             return "";
         }
 
-        public string RemoveGroupMember(string m)
+        public string RemoveGroupMember(string memberDN)
         {
-            return RemoveGroupMembers(new string[] { m });
+            return RemoveGroupMembers(new string[] { memberDN });
         }
 
         public string RemoveGroupMembers(string[] members)
         {
             // Each removal is committed separately. The loop stops at the first failure.
-            foreach (string m in members)
+            foreach (string memberDN in members)
             {
                 try
                 {
-                    Entry.Properties["member"].Remove(m);
+                    Entry.Properties["member"].Remove(memberDN);
                     Entry.CommitChanges();
                 }
                 catch (Exception e)

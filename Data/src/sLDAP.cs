@@ -5,6 +5,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Management;
+using System.Security.AccessControl;
 using System.Security.Principal;
 // Windows
 using System.Windows.Forms;
@@ -258,7 +259,7 @@ namespace Data
 
         public static List<cComputerInfo> GetComputers(string serverName, bool domainControllersOnly = false)
         {
-            var results = SearchLDAP(serverName, string.Format("(objectCategory=Computer)"), cComputerInfo.PropertyNames());
+            var results = SearchLDAP(serverName, "(objectCategory=Computer)", cComputerInfo.PropertyNames());
 
             var computers = results.Select(c => new cComputerInfo(serverName, c)).ToList();
 
@@ -535,11 +536,11 @@ namespace Data
                 var entry = GetDirectoryEntry(serverName, dn);
 
                 // Only explicit rules are read; inherited ones are ignored.
-                var rules = entry.ObjectSecurity.GetAccessRules(true, false, typeof(System.Security.Principal.SecurityIdentifier));
+                var rules = entry.ObjectSecurity.GetAccessRules(true, false, typeof(SecurityIdentifier));
 
                 foreach (ActiveDirectoryAccessRule rule in rules)
                 {
-                    if (rule.IdentityReference == Everyone && rule.ObjectType == ChangePasswordGuid && rule.AccessControlType == System.Security.AccessControl.AccessControlType.Deny)
+                    if (rule.IdentityReference == Everyone && rule.ObjectType == ChangePasswordGuid && rule.AccessControlType == AccessControlType.Deny)
                         return true;
                 }
 
@@ -552,12 +553,12 @@ namespace Data
         {
             try
             {
-                var entry = sLDAP.GetDirectoryEntry(serverName, dn);
+                var entry = GetDirectoryEntry(serverName, dn);
 
                 // Both Self and Everyone are denied, the same pair the directory's own "cannot
                 // change password" setting writes.
-                var selfRule = new ActiveDirectoryAccessRule(Self, ActiveDirectoryRights.ExtendedRight, System.Security.AccessControl.AccessControlType.Deny, ChangePasswordGuid);
-                var everyoneRule = new ActiveDirectoryAccessRule(Everyone, ActiveDirectoryRights.ExtendedRight, System.Security.AccessControl.AccessControlType.Deny, ChangePasswordGuid);
+                var selfRule = new ActiveDirectoryAccessRule(Self, ActiveDirectoryRights.ExtendedRight, AccessControlType.Deny, ChangePasswordGuid);
+                var everyoneRule = new ActiveDirectoryAccessRule(Everyone, ActiveDirectoryRights.ExtendedRight, AccessControlType.Deny, ChangePasswordGuid);
 
                 if (value)
                 {
@@ -585,13 +586,13 @@ namespace Data
             {
                 var entry = GetDirectoryEntry(serverName,dn);
 
-                var rules = entry.ObjectSecurity.GetAccessRules(true, false, typeof(System.Security.Principal.SecurityIdentifier));
+                var rules = entry.ObjectSecurity.GetAccessRules(true, false, typeof(SecurityIdentifier));
 
                 foreach (ActiveDirectoryAccessRule rule in rules)
                 {
                     // Any explicit Deny for Everyone that includes Delete counts, whatever other
                     // rights the rule carries.
-                    if (rule.IdentityReference == Everyone && rule.ActiveDirectoryRights.HasFlag(ActiveDirectoryRights.Delete) && rule.AccessControlType == System.Security.AccessControl.AccessControlType.Deny)
+                    if (rule.IdentityReference == Everyone && rule.ActiveDirectoryRights.HasFlag(ActiveDirectoryRights.Delete) && rule.AccessControlType == AccessControlType.Deny)
                         return true;
                 }
 
@@ -608,7 +609,7 @@ namespace Data
 
                 // DeleteTree is denied as well, so the entry cannot be removed by deleting it
                 // together with its children.
-                var newRule = new ActiveDirectoryAccessRule(Everyone, ActiveDirectoryRights.Delete | ActiveDirectoryRights.DeleteTree, System.Security.AccessControl.AccessControlType.Deny);
+                var newRule = new ActiveDirectoryAccessRule(Everyone, ActiveDirectoryRights.Delete | ActiveDirectoryRights.DeleteTree, AccessControlType.Deny);
 
                 if (value)
                 {
@@ -630,29 +631,29 @@ namespace Data
         {
             if (sCore.Empty(windowsId)) return "";
             
-            int escapeIndex = windowsId.IndexOf(@"\");
+            int separatorIndex = windowsId.IndexOf(@"\");
 
-            if (escapeIndex > 0 && escapeIndex+1 < windowsId.Length) return windowsId.Substring(escapeIndex+1);
+            if (separatorIndex > 0 && separatorIndex+1 < windowsId.Length) return windowsId.Substring(separatorIndex+1);
 
-            escapeIndex = windowsId.IndexOf("@");
+            separatorIndex = windowsId.IndexOf("@");
 
-            if (escapeIndex > 0) return windowsId.Substring(0,escapeIndex);
+            if (separatorIndex > 0) return windowsId.Substring(0,separatorIndex);
 
             return windowsId;    
         }
         // PRIME FUNCTIONS
-        public static System.Security.Principal.IdentityReference Self = new SecurityIdentifier(System.Security.Principal.WellKnownSidType.SelfSid, null);
-        public static System.Security.Principal.IdentityReference Everyone = new SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
+        public static IdentityReference Self = new SecurityIdentifier(WellKnownSidType.SelfSid, null);
+        public static IdentityReference Everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
         /// <summary>
         /// GUID of the extended right for changing a password.
         /// </summary>
-        public static System.Guid ChangePasswordGuid = new Guid("{ab721a53-1e2f-11d0-9819-00aa0040529b}");
+        public static Guid ChangePasswordGuid = new Guid("{ab721a53-1e2f-11d0-9819-00aa0040529b}");
 
-        public static DirectoryEntry GetDirectoryEntry(string ServerName, string distinguishedName)
+        public static DirectoryEntry GetDirectoryEntry(string serverName, string distinguishedName)
         {
             try
             {
-                var path = cDN.FullPath(ServerName, distinguishedName);
+                var path = cDN.FullPath(serverName, distinguishedName);
                 var newEntry = new DirectoryEntry();
 
                 newEntry.Path = path;
@@ -695,11 +696,11 @@ namespace Data
             if (sCore.Empty(ldapName)) return false;
 
             // Split returns a single piece only when no separator character is present.
-            var parsed = ldapName.Split(sLDAP.BadNameCharacters.ToCharArray());
+            var parsed = ldapName.Split(BadNameCharacters.ToCharArray());
             return parsed.Length == 1;
         }
 
-        public static void SetAccessRights(DirectoryEntry entry, WellKnownSidType sidType, ActiveDirectoryRights rights, System.Security.AccessControl.AccessControlType ruleType)
+        public static void SetAccessRights(DirectoryEntry entry, WellKnownSidType sidType, ActiveDirectoryRights rights, AccessControlType ruleType)
         {
             var sidReference = new SecurityIdentifier(sidType, null);
 
@@ -711,7 +712,7 @@ namespace Data
             entry.CommitChanges();
         }
 
-        public static void SetAccessRights(DirectoryEntry entry, string windowsId, ActiveDirectoryRights rights, System.Security.AccessControl.AccessControlType ruleType)
+        public static void SetAccessRights(DirectoryEntry entry, string windowsId, ActiveDirectoryRights rights, AccessControlType ruleType)
         {
             // The account's domain part is the name taken from DomainDN, so GetRoot must have run
             // first.

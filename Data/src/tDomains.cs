@@ -45,36 +45,36 @@ namespace Data
 
         public static Domain InsertDomain(cDomainInfo domainInfo)
         {
-            Domain sModel = GetRow(domainInfo.name);
-            if (sModel == null)
+            Domain domain = GetRow(domainInfo.name);
+            if (domain == null)
             {
                 lock (LockDomains)
                 {
-                    sModel = new Domain();
-                    sModel.DefaultPassword = "123.Wxyz".Encrypt();
-                    sModel.Id = Interlocked.Increment(ref LastId);
-                    sModel.Name = domainInfo.name;
+                    domain = new Domain();
+                    domain.DefaultPassword = "123.Wxyz".Encrypt();
+                    domain.Id = Interlocked.Increment(ref LastId);
+                    domain.Name = domainInfo.name;
                     // A new domain starts on the plain LDAP port; a refresh keeps what was set.
-                    sModel.Port = 389;
-                    sModel.UseSSL = false;
-                    sCore.Insert(Domains, sModel.Id, sModel);
-                    sCore.Insert(DomainsByName, sModel.Name.ToUpper(), sModel);
+                    domain.Port = 389;
+                    domain.UseSSL = false;
+                    sCore.Insert(Domains, domain.Id, domain);
+                    sCore.Insert(DomainsByName, domain.Name.ToUpper(), domain);
                 }
             }
 
-            sModel.Created = domainInfo.whenCreated.ToLocalTime();
-            sModel.DistinguishedName = domainInfo.distinguishedName;
-            sModel.LockOutDuration = (int)domainInfo.lockoutDuration.TotalMinutes;
-            sModel.LockOutObservationWindow = (int)domainInfo.lockOutObservationWindow.TotalMinutes;
-            sModel.LockOutThreshold = domainInfo.lockOutThreshold;
-            sModel.MinPwdAge = domainInfo.minPwdAge.Days;
-            sModel.MaxPwdAge = domainInfo.maxPwdAge.Days;
-            sModel.MinPwdLength = domainInfo.minPwdLength;
-            sModel.ObjectGuid = domainInfo.objectGuid;
-            sModel.ObjectSid = domainInfo.objectSid;
-            sModel.Updated = domainInfo.whenChanged.ToLocalTime();
+            domain.Created = domainInfo.whenCreated.ToLocalTime();
+            domain.DistinguishedName = domainInfo.distinguishedName;
+            domain.LockOutDuration = (int)domainInfo.lockoutDuration.TotalMinutes;
+            domain.LockOutObservationWindow = (int)domainInfo.lockOutObservationWindow.TotalMinutes;
+            domain.LockOutThreshold = domainInfo.lockOutThreshold;
+            domain.MinPwdAge = domainInfo.minPwdAge.Days;
+            domain.MaxPwdAge = domainInfo.maxPwdAge.Days;
+            domain.MinPwdLength = domainInfo.minPwdLength;
+            domain.ObjectGuid = domainInfo.objectGuid;
+            domain.ObjectSid = domainInfo.objectSid;
+            domain.Updated = domainInfo.whenChanged.ToLocalTime();
 
-            return sModel;
+            return domain;
         }
 
         public static void Delete(Domain domain)

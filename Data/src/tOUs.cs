@@ -59,12 +59,12 @@ namespace Data
                     Monitor.Exit(LockOUs);
             }
 
-            List<cOUInfo> m = sLDAP.GetOUs(serverName);
+            List<cOUInfo> ouInfos = sLDAP.GetOUs(serverName);
             // By this point the domain's old entries are already gone, so false leaves that domain
             // with no cached OUs.
-            if (sCore.Empty(m)) return false;
+            if (sCore.Empty(ouInfos)) return false;
 
-            m.ForEach(ou => Insert(domain, ou));
+            ouInfos.ForEach(ou => Insert(domain, ou));
 
             return true;
         }
@@ -83,14 +83,14 @@ namespace Data
                 bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(tOUs.LockOUs, ref lockTaken);
+                    Monitor.Enter(LockOUs, ref lockTaken);
 
                     u = new OU();
                     u.IsActive = true;
                     u.DomainId = domain.Id;
 
-                    sCore.Insert<string, OU>(OUs, info.distinguishedName, u);
-                    sCore.Insert<byte[], OU>(OUsByGuid, info.objectGuid, u);
+                    sCore.Insert(OUs, info.distinguishedName, u);
+                    sCore.Insert(OUsByGuid, info.objectGuid, u);
                 }
                 finally
                 {
@@ -183,7 +183,7 @@ namespace Data
             lock (LockOUs)
             {
                 OUs.Remove(dn);
-                sCore.Insert<string, OU>(OUs, newDN, u);
+                sCore.Insert(OUs, newDN, u);
             }
 
             return u;
@@ -197,7 +197,7 @@ namespace Data
             string filePath = sCore.DataDirectory + @"\" + domain.Name + ".OUs.xml";
 
             // Writes every cached OU, from all domains, to "<DataDirectory>\<domain>.OUs.xml".
-            sCore.WriteXML(sCore.ToValueList<string, OU>(OUs), filePath);
+            sCore.WriteXML(sCore.ToValueList(OUs), filePath);
         }
 
         public static void Import(Domain domain)
@@ -208,7 +208,7 @@ namespace Data
                 bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(tOUs.LockOUs, ref lockTaken);
+                    Monitor.Enter(LockOUs, ref lockTaken);
 
                     // Replaces the whole cache for all domains. With no file present, the cache is
                     // left as it is.
@@ -218,8 +218,8 @@ namespace Data
                     List<OU> oulist = sCore.ReadXML<List<OU>>(f.FullName);
                     foreach(OU o in oulist)
                     {
-                        sCore.Insert<string, OU>(OUs, o.DistinguishedName, o);
-                        sCore.Insert<byte[], OU>(OUsByGuid, o.ObjectGuid, o);
+                        sCore.Insert(OUs, o.DistinguishedName, o);
+                        sCore.Insert(OUsByGuid, o.ObjectGuid, o);
                     }
                 }
                 finally
